@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BarSlider
+{
+    public class DemoDirector : MonoBehaviour
+    {
+        public void OnButtonClicked(Button button)
+        {
+            // Only the button named "DwellButton" is logged; others are ignored.
+            if (button.name == "DwellButton")
+            {
+                Debug.Log("Dwell Button Pushed.");
+            }
+        }
+    }
+}
