@@ -1,0 +1,56 @@
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction with their listeners. A scene
+// composition's AddListener plays the part of a listener wired in the Inspector.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    public abstract class UnityEventBase
+    {
+        internal abstract UnityEventBase CloneFor(Dictionary<object, object> map);
+    }
+
+    public abstract class UnityEventOf<TAction> : UnityEventBase where TAction : Delegate
+    {
+        protected List<TAction> listeners = new List<TAction>();
+        public void AddListener(TAction call) => listeners.Add(call);
+        public void RemoveListener(TAction call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+        public int GetPersistentEventCount() => listeners.Count;
+        internal override UnityEventBase CloneFor(Dictionary<object, object> map)
+        {
+            var copy = (UnityEventOf<TAction>)MemberwiseClone();
+            copy.listeners = new List<TAction>(listeners);
+            return copy;
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventOf<UnityAction>
+    {
+        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventOf<UnityAction<T0>>
+    {
+        public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventOf<UnityAction<T0, T1>>
+    {
+        public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) l(arg0, arg1); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventOf<UnityAction<T0, T1, T2>>
+    {
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var l in listeners.ToArray()) l(arg0, arg1, arg2); }
+    }
+}
