@@ -526,7 +526,7 @@ public class MidiFileManagerBack : MonoBehaviour
             previousTick = midiFilePlayer.MPTK_TickCurrent;
             nextChordTriggerIndex = FindNextChordIndex(previousTick);
 
-            midiFilePlayer.MPTK_Play(fromFirstNote: false);
+            midiFilePlayer.MPTK_Play(alreadyLoaded: false);
         }
 
         public void Pause()

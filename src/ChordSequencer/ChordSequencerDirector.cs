@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using UniGLTF;
 using UnityEngine.SceneManagement;
 using TMPro;
+using GuitarPlay;
 
 namespace ChordSequencer
 {

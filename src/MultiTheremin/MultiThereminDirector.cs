@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
+using GuitarPlay;
 using FM;
 using LocaleManager;
 using static LocaleManager.LocaleManager;
@@ -263,7 +264,7 @@ namespace MultiTheremin
             {
                 if(_musicInfos.isSamples[i])
                 {
-                    if(datas.locale == Locale.Ja)
+                    if(datas.locale == Locale.Jp)
                     {
                         titles[i] = _musicInfos.jpTitles[i] + "<size=-20>（サンプル）</size>";
                     }
@@ -276,7 +277,7 @@ namespace MultiTheremin
 
             // copyrightsの設定
             string[] copyrights = null;
-            if(datas.locale == Locale.Ja)
+            if(datas.locale == Locale.Jp)
             {
                 copyrights = _musicInfos.jpCopyrights;
             }

@@ -66,7 +66,7 @@ namespace MusicSelect
                 {
                     // Only Ja and En are handled. Sample titles get a smaller suffix through a
                     // TextMeshPro size tag.
-                    if(datas.locale == Locale.Ja)
+                    if(datas.locale == Locale.Jp)
                     {
                         _titles[i] = _musicInfos.jpTitles[i] + "<size=-20>（サンプル）</size>";
                     }
@@ -78,7 +78,7 @@ namespace MusicSelect
             }
 
             // 言語
-            if(datas.locale == Locale.Ja)
+            if(datas.locale == Locale.Jp)
             {
                 _copyrights = _musicInfos.jpCopyrights;
             }

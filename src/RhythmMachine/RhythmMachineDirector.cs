@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using TMPro;
+using GuitarPlay;
 using Cursor3D;
 using HelpSystem;
 using FM;

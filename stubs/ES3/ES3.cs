@@ -67,4 +67,8 @@ public static class ES3
     public static bool FileExists(string filePath) => File.Exists(PathOf(filePath));
 }
 
-namespace ES3Types { }
+namespace ES3Types
+{
+    /// <summary>Easy Save's per-type serializers live in this namespace; here JSON does their work.</summary>
+    public abstract class ES3Type { }
+}

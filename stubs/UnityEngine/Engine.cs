@@ -38,6 +38,7 @@ namespace UnityEngine.Internal
             ActiveSceneName = "";
             Time.Reset();
             SceneManager.ResetEvents();
+            Canvas.ResetEvents();
             ResetHooks?.Invoke();
         }
         /// <summary>Stand-ins with static state clear it here on Reset.</summary>
@@ -360,6 +361,7 @@ namespace UnityEngine.Internal
             OnFrame?.Invoke();
             foreach (var b in behaviours)
                 if (!b.destroyed && b.started && b.isActiveAndEnabled) Call(b, "LateUpdate");
+            Canvas.SendWillRenderCanvases();
             foreach (var (obj, at) in _toDestroy.ToList())
                 if (at <= Time.time) { _toDestroy.Remove((obj, at)); DestroyNow(obj); }
             OnEndFrame?.Invoke();

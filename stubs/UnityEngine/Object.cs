@@ -59,6 +59,7 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => Engine.FindAll<T>(false).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindAll<T>(false).ToArray();
+        public static T[] FindObjectsByType<T>() where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object => Engine.FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(inactive);

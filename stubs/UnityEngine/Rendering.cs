@@ -24,7 +24,10 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect => (float)pixelWidth / pixelHeight;
+        private float? _aspect;
+        /// <summary>Width over height: the target's unless set (ResetAspect goes back to the target's).</summary>
+        public float aspect { get => _aspect ?? (float)pixelWidth / pixelHeight; set => _aspect = value; }
+        public void ResetAspect() => _aspect = null;
 
         private float HalfHeightAt(float depth) => orthographic ? orthographicSize : depth * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -56,12 +59,24 @@ namespace UnityEngine
         public void Render() { if (targetTexture != null) targetTexture.rendered++; }
     }
 
+    /// <summary>A texture keeps its pixels (row by row from the bottom, as Unity stores them).</summary>
     public class Texture : Object
     {
+        internal Color[] pixels = new Color[0];
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+
+        internal Color Pixel(int x, int y) => pixels.Length == 0 ? Color.clear : pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        internal Color Bilinear(float u, float v)
+        {
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
+            float fx = x - x0, fy = y - y0;
+            return Color.Lerp(Color.Lerp(Pixel(x0, y0), Pixel(x0 + 1, y0), fx), Color.Lerp(Pixel(x0, y0 + 1), Pixel(x0 + 1, y0 + 1), fx), fy);
+        }
     }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
@@ -69,34 +84,37 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] _pixels;
         public TextureFormat format { get; }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width; this.height = height; this.format = format;
-            _pixels = new Color[width * height];
+            pixels = new Color[width * height];
         }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) : this(width, height, format, mipChain) { }
-        public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
-        public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color32[] GetPixels32() => _pixels.Select(c => (Color32)c).ToArray();
-        public void SetPixels32(Color32[] colors) => _pixels = colors.Select(c => (Color)c).ToArray();
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float x = u * width - 0.5f, y = v * height - 0.5f;
-            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-            float fx = x - x0, fy = y - y0;
-            return Color.Lerp(Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx), Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx), fy);
-        }
+        public Color GetPixel(int x, int y) => Pixel(x, y);
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+        public Color[] GetPixels() => (Color[])pixels.Clone();
+        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+        public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
+        public Color32[] GetPixels32(int miplevel) => GetPixels32();
+        public void SetPixels32(Color32[] colors) => pixels = colors.Select(c => (Color)c).ToArray();
+        public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
+        public Color GetPixelBilinear(float u, float v) => Bilinear(u, v);
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public bool Reinitialize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; return true; }
-        public void ReadPixels(Rect source, int destX, int destY) { }
+        public bool Reinitialize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
+
+        /// <summary>Copies the rect of RenderTexture.active (the screen, black, when none) to (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var src = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    SetPixel(destX + x, destY + y, src != null ? src.Pixel((int)source.x + x, (int)source.y + y) : Color.black);
+        }
         public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
-        public static Texture2D blackTexture => new Texture2D(4, 4);
+        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.black, 16).ToArray()); return t; } }
     }
 
     public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7, DefaultHDR = 9 }
@@ -106,12 +124,25 @@ namespace UnityEngine
         internal int rendered;
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+        public bool useMipMap { get; set; }
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; pixels = new Color[width * height]; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
         public bool IsCreated() => true;
+    }
+
+    public static class Graphics
+    {
+        /// <summary>Copies the source's pixels into the destination, resampled (bilinear) to its size.</summary>
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (source == null || dest == null) return;
+            for (int y = 0; y < dest.height; y++)
+                for (int x = 0; x < dest.width; x++)
+                    dest.pixels[y * dest.width + x] = source.Bilinear((x + 0.5f) / dest.width, (y + 0.5f) / dest.height);
+        }
     }
 
     public sealed class Sprite : Object

@@ -149,6 +149,9 @@ namespace UnityEngine
             set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
 
+        /// <summary>Rects are computed when read, so there is nothing to bring up to date.</summary>
+        public void ForceUpdateRectTransforms() { }
+
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             var ps = ParentSize;

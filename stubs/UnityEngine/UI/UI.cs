@@ -24,6 +24,12 @@ namespace UnityEngine
         public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
         public static void ForceUpdateCanvases() { }
 
+        public delegate void WillRenderCanvases();
+        /// <summary>Raised once a frame after LateUpdate, before the canvases would be drawn.</summary>
+        public static event WillRenderCanvases willRenderCanvases;
+        internal static void SendWillRenderCanvases() => willRenderCanvases?.Invoke();
+        internal static void ResetEvents() => willRenderCanvases = null;
+
         /// <summary>Screen position of a world point under this canvas.</summary>
         internal Vector2 ToScreen(Vector3 world)
         {
@@ -221,6 +227,7 @@ namespace UnityEngine.UI
         public bool childControlHeight { get; set; }
         public bool childScaleWidth { get; set; }
         public bool childScaleHeight { get; set; }
+        public bool reverseArrangement { get; set; }
     }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
