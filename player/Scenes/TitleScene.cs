@@ -2,9 +2,10 @@ using UnityEngine;
 
 public static partial class SceneCompositions
 {
-    /// <summary>The title screen.</summary>
+    /// <summary>The title screen, and the persistent system root the first time.</summary>
     public static void TitleScene()
     {
+        SystemRoot();
         Compose.MainCamera(new Vector3(0, 0, -10));
         Compose.EventSystem();
         var canvas = Compose.Canvas("Canvas");
