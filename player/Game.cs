@@ -47,8 +47,10 @@ public static class Game
                 case "frames": Engine.Frames(int.Parse(Arg(1))); return "";
                 case "click":
                 {
-                    var b = Find(Arg(1), g => g.GetComponent<Button>() is Button x && x.IsInteractable())?.GetComponent<Button>();
-                    if (b == null) return $"click: no active, interactable button named {parts[1]}";
+                    // The name is the rest of the line: sound buttons are named with spaces ("Nylon Guitar").
+                    var name = Arg(1).Length > 0 ? string.Join(" ", parts.Skip(1)) : "";
+                    var b = Find(name, g => g.GetComponent<Button>() is Button x && x.IsInteractable())?.GetComponent<Button>();
+                    if (b == null) return $"click: no active, interactable button named {name}";
                     b.onClick.Invoke();
                     Engine.Frames(1);
                     return "";
@@ -115,6 +117,12 @@ public static class Game
         {
             return e.Message;
         }
+        catch (Exception e)
+        {
+            // As Unity's event system does: a handler's exception is logged and the run goes on.
+            Debug.LogException(e);
+            return "";
+        }
     }
 
     #region Lookups
@@ -132,8 +140,18 @@ public static class Game
         return Engine.AllGameObjects().Where(g => g.transform.parent == null).ToList().SelectMany(r => Walk(r.transform));
     }
 
+    /// <summary>The first active object named NAME; "Outer/NAME" picks one lying under an object named Outer.</summary>
     public static GameObject Find(string name, Func<GameObject, bool> fit = null)
-        => ActiveObjects().FirstOrDefault(g => g.name == name && (fit == null || fit(g)));
+        => ActiveObjects().FirstOrDefault(g => Named(g, name.Split('/')) && (fit == null || fit(g)));
+
+    private static bool Named(GameObject g, string[] path)
+    {
+        if (g.name != path[path.Length - 1]) return false;
+        int i = path.Length - 2;
+        for (var t = g.transform.parent; t != null && i >= 0; t = t.parent)
+            if (t.name == path[i]) i--;
+        return i < 0;
+    }
 
     /// <summary>The object's screen position: its rect's center on a canvas, else its camera projection.</summary>
     public static Vector2 ScreenPoint(GameObject g)

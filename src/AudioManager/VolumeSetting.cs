@@ -181,8 +181,9 @@ namespace AudioManager
                     }
 
                     // Snaps down to a tenth, then steps up: 0.47 → 0.4 → 0.5. When muted it starts
-                    // from 0, so the result is 0.1.
-                    newVolume1 = Mathf.Floor(newVolume1 * 10) * 0.1f;
+                    // from 0, so the result is 0.1. The tolerance keeps a tenth left by float steps
+                    // (0.59999996) on its tenth.
+                    newVolume1 = Mathf.Floor(newVolume1 * 10 + 0.001f) * 0.1f;
                     newVolume1 += 0.1f;
                     newVolume1 = Mathf.Clamp(newVolume1, 0, 1);
 
@@ -201,20 +202,9 @@ namespace AudioManager
                         newVolume2 = 0f;
                     }
 
-                    var defaultValue2 = newVolume2;
-                    // Snaps up to a tenth: 0.47 → 0.5, then steps down to 0.4.
-                    newVolume2 = Mathf.Ceil(newVolume2 * 10) * 0.1f;
-
-                    // If the snap rose from a value already on a tenth, one extra step is taken,
-                    // so 0.2 still ends at 0.1.
-                    if (newVolume2.ToString() == "0.3" && defaultValue2.ToString() == "0.2")
-                    {
-                        newVolume2 -= 0.1f;
-                    }
-                    else if (newVolume2.ToString() == "0.2" && defaultValue2.ToString() == "0.1")
-                    {
-                        newVolume2 -= 0.1f;
-                    }
+                    // Snaps up to a tenth: 0.47 → 0.5, then steps down to 0.4. The tolerance keeps
+                    // a tenth left by float steps (0.20000002) on its tenth.
+                    newVolume2 = Mathf.Ceil(newVolume2 * 10 - 0.001f) * 0.1f;
 
                     newVolume2 -= 0.1f;
                     newVolume2 = Mathf.Clamp(newVolume2, 0, 1);

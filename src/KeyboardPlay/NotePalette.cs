@@ -152,10 +152,9 @@ namespace KeyboardPlay
             }
             foreach (var obj in objs)
             {
-                var noteObj = SetEventTrigger(obj);
                 // Keyed by note number so the SetMelody... methods can look a key up straight from
-                // an incoming note value.
-                _melodyObjects[_notePalettes[obj.name]] = noteObj;
+                // an incoming note value. The key's triggers are already set above.
+                _melodyObjects[_notePalettes[obj.name]] = obj;
             }
         }
 

@@ -22,6 +22,8 @@ namespace Title
         [Header("Assets")]
         [SerializeField]
         private SceneLoader sceneLoader;
+        [SerializeField]
+        private LocaleManager.Locales locales;
         #endregion //*******************************************************************************
 
         private LocaleManager.LocaleManager _localeManager;
@@ -51,6 +53,9 @@ namespace Title
 
             // The flag travels with datas, so returning to the title does not run Init again.
             datas.isBooted = true;
+
+            // 言語の設定（タイトルに戻ったときも選んだ言語で表示する）
+            locales.SetLocale((int) datas.locale);
         }
         #endregion //*******************************************************************************
 

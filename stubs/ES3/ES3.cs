@@ -35,9 +35,10 @@ public static class ES3
         Write(filePath, root);
     }
 
-    /// <summary>Throws KeyNotFoundException when the key (or its file) is missing.</summary>
+    /// <summary>Throws FileNotFoundException when the file is missing, KeyNotFoundException when the key is.</summary>
     public static T Load<T>(string key, string filePath)
     {
+        if (!FileExists(filePath)) throw new FileNotFoundException($"File \"{PathOf(filePath)}\" could not be found.");
         var root = Read(filePath);
         if (!root.TryGetPropertyValue(key, out var node))
             throw new KeyNotFoundException($"Key \"{key}\" was not found in file \"{filePath}\".");

@@ -24,6 +24,9 @@ namespace Tobii.Gaming
     {
         private static Vector2? _gaze;
 
+        // A new run starts with no gaze from the last one.
+        static TobiiAPI() { UnityEngine.Internal.Engine.ResetHooks += () => _gaze = null; }
+
         /// <summary>The device's reading: a gaze point on the screen, or none (null).</summary>
         public static void SetGaze(Vector2? screenPoint) => _gaze = screenPoint;
 

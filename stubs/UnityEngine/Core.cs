@@ -76,6 +76,9 @@ namespace UnityEngine
                 if (_root != null) return _root;
                 for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
                     if (File.Exists(Path.Combine(d.FullName, "src", "Program.csproj"))) return _root = d.FullName;
+                // Built into an artifacts folder outside the checkout: the checkout it was built from.
+                foreach (var m in typeof(Application).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false))
+                    if (m is System.Reflection.AssemblyMetadataAttribute a && a.Key == "CheckoutRoot" && File.Exists(Path.Combine(a.Value, "src", "Program.csproj"))) return _root = a.Value;
                 return _root = Directory.GetCurrentDirectory();
             }
         }

@@ -33,6 +33,8 @@ namespace UnityEngine.Internal
         /// <summary>Clears every object, hook and clock, as a new run of the program.</summary>
         public static void Reset()
         {
+            // The old run's objects are gone: statics still holding them (singletons) see null.
+            foreach (var g in _objects) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             _objects.Clear(); _toDestroy.Clear(); _pendingScene = null; _building = 0;
             OnFrame = null; OnEarlyFrame = null; OnEndFrame = null; QuitRequested = false;
             ActiveSceneName = "";

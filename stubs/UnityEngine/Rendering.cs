@@ -197,8 +197,13 @@ namespace UnityEngine
         public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get; set; } = new Material[0];
         public int sortingOrder { get; set; }
-        /// <summary>The box the renderer draws in, in its own space: a unit cube unless set.</summary>
-        public Bounds localBounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
+        private Bounds? _localBounds;
+        /// <summary>The box the renderer draws in, in its own space: as set, else its MeshFilter's mesh bounds (a mesh renderer), else a unit cube.</summary>
+        public Bounds localBounds
+        {
+            get => _localBounds ?? (this is MeshRenderer && GetComponent<MeshFilter>()?.sharedMesh is Mesh m ? m.bounds : new Bounds(Vector3.zero, Vector3.one));
+            set => _localBounds = value;
+        }
         public Bounds bounds
         {
             get
