@@ -70,6 +70,11 @@ public class KeyboardTests : GameTest
         Assert.Equal(bars.Replace("07|", "06|"), Text("PlayTimeText"));
         Assert.DoesNotContain(During("enter NotePalette/F5", "exit NotePalette/F5"), l => l.StartsWith("MIDI NoteOn ch15"));
         Assert.Contains("MIDI NoteOn ch15 note71 vel100", During("enter NotePalette/B5", "exit NotePalette/B5"));
+
+        // Stop ends the song and clears the chord.
+        Do("click StopButton");
+        Assert.Equal("", Text("ChordText"));
+        Assert.DoesNotContain(During("frames 120"), l => l.StartsWith("MIDI NoteOn ch3 "));
     }
 
     [Fact]
@@ -91,7 +96,8 @@ public class KeyboardTests : GameTest
     public void PaletteKeysPlayOnEnterAndDownAndStopOnExitAndUpButClickOnlyIgnoresEnter()
     {
         OpenSong();
-        Assert.Equal(new[] { "MIDI NoteOn ch15 note62 vel100" }, During("enter NotePalette/D5"));
+        // One note a key: the key's triggers are set once.
+        Assert.Equal(new[] { "MIDI NoteOn ch15 note62 vel100" }, During("enter NotePalette/D5").Where(l => l.Contains("ch15 note62")));
         Assert.Equal(new[] { "MIDI NoteOff ch15 note62" }, During("exit NotePalette/D5").Where(l => l.Contains("ch15 note62")));
         Assert.Contains("MIDI NoteOn ch15 note64 vel100", During("down NotePalette/E5"));
         Assert.Contains("MIDI NoteOff ch15 note64", During("up NotePalette/E5"));

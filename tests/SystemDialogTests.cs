@@ -168,7 +168,7 @@ public class SystemDialogTests : GameTest
         Start();
         // The credits' character walk is a tween running in scaled time.
         Do("frames 1", "click Credits/StartButton", "frames 90");
-        var player = Find<Transform>("Player");
+        var player = ((Component)Find<CreditSystem.CreditSystem>("Credits").Get("playerController")).transform;
 
         Do("click Help/StartButton", "frames 65");
         Assert.Equal(0f, Time.timeScale);
@@ -339,7 +339,7 @@ public class SystemDialogTests : GameTest
         var credits = Find<CreditSystem.CreditSystem>("Credits");
         var main = MainPanel(credits);
         var entertainment = (GameObject)credits.Get("entertainment");
-        var animator = Find<Animator>("Player");
+        var animator = ((Component)credits.Get("playerController")).GetComponent<Animator>();
         Assert.True(main.activeSelf && entertainment.activeSelf);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("RunA(PropC)_Front@loop"));
         Assert.Contains("CreditTitle: Credits", Do("show"));

@@ -79,7 +79,7 @@ public class TitleTests : GameTest
         Assert.Contains("ModeText: Guitar Play", list);
         Assert.Contains("TitleText: Little Waltz<size=-20> (sample) </size>", list);
         Assert.Contains("CopyrightText: Music: development team | Original sample tune", list);
-        Assert.DoesNotContain("LanguageDropdown", list);
+        Assert.DoesNotContain("LanguageText: Language", list);
         Assert.False(Find<GameObject>("LanguagePanel").activeSelf);
 
         // A new run reads the saved language on its first boot.

@@ -1,7 +1,7 @@
 // Stand-in for MidiPlayerTK's MidiFilePlayer: plays a song of the internal MIDI list
 // (MPTK_MidiIndex / MPTK_MidiName into MidiPlayerGlobal.MPTK_ListMidi), read with NAudio.Midi.
 // Frame by frame in Update the tick moves on at MPTK_Tempo (ticks a second = tempo / 60 *
-// MPTK_DeltaTicksPerQuarterNote, from unscaled time as MPTK's own clock is); the events reached are
+// MPTK_DeltaTicksPerQuarterNote, from scaled game time, so pausing the game (timeScale 0) holds the song); the events reached are
 // sent to OnEventNotesMidi, and their notes are sounded (logged, see MidiSynth) unless the channel is
 // disabled or MPTK_DirectSendToPlayer is off. OnEventStartPlayMidi fires on the first frame of
 // playing, OnEventEndPlayMidi at the natural end (MidiEnd) or on MPTK_Stop (ApiStop).
@@ -206,7 +206,7 @@ namespace MidiPlayerTK
             }
             else
             {
-                _tick += Time.unscaledDeltaTime * MPTK_Tempo / 60.0 * MPTK_DeltaTicksPerQuarterNote;
+                _tick += Time.deltaTime * MPTK_Tempo / 60.0 * MPTK_DeltaTicksPerQuarterNote;
             }
 
             var loop = MPTK_InnerLoop;

@@ -51,6 +51,8 @@ namespace UnityEngine
         public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed;
         protected void Complete() { isDone = true; completed?.Invoke(this); }
+        /// <summary>Waits in real time, up to a frame's length, for an operation that runs in real time.</summary>
+        internal virtual void WaitFrame() { }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -76,7 +78,7 @@ namespace UnityEngine
                 case null: return false;
                 case WaitForSeconds _: return Time.time < _waitUntil;
                 case Coroutine c: return !c.done;
-                case AsyncOperation op: return !op.isDone;
+                case AsyncOperation op: if (!op.isDone) op.WaitFrame(); return !op.isDone;
                 default: return false;
             }
         }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Networking's UnityWebRequest (over System.Net.Http.HttpClient), WWWForm
 // and JsonUtility. A sent request completes in the background; a coroutine that yields its
-// operation resumes on the first frame after it is done.
+// operation resumes on the first frame after it is done. While it waits, each frame lasts up to
+// its real 1/60 s, so a request to this machine ends within the frames a run gives it.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -46,7 +47,9 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
-        internal void Finish() => Complete();
+        private readonly ManualResetEventSlim _finished = new ManualResetEventSlim();
+        internal void Finish() { Complete(); _finished.Set(); }
+        internal override void WaitFrame() => _finished.Wait(TimeSpan.FromSeconds(Internal.Engine.FrameTime));
     }
 
     /// <summary>
