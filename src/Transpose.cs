@@ -43,7 +43,7 @@ public class Transpose : MonoBehaviour
     public void SetKey(int kn)
     {
         keyNo = kn;
-        keyValueTexts[1].text = $"{GetToneName(keyNo)}{GetOctaveNo(keyNo)}";
+        keyValueTexts[0].text = $"{GetToneName(keyNo)}{GetOctaveNo(keyNo)}";
     }
 
     public void SetBPM(float bpm)

@@ -41,7 +41,7 @@ public static partial class SceneCompositions
         manager.connectivityTestURL = server + "/generate_204";
         manager.appName = "Program";
 
-        var appCanvas = Compose.Canvas("AppInfoCanvas", 150, module.transform).transform;
+        var appCanvas = Compose.Canvas("AppInfoCanvas", 160, module.transform).transform;
 
         // The about texts, in the screen's lower right corner.
         var about = Compose.UI("AboutPanel", appCanvas, 760, -490, 400, 100);

@@ -422,7 +422,7 @@ namespace ChordSequencer
 
             // Every _musicInfos array is read with the same index, so they must be parallel and
             // cover the whole playlist.
-            int channel = _musicInfos.melodyChs[_playListIndex];
+            int channel = _musicInfos.melodyChs[_playListIndex] - 1;
             items.SetMelodyChannel(channel);
             midiFileManager.SetMelodyChannel(channel);
             transpose.SetBPM(_musicInfos.bpms[_playListIndex]);

@@ -248,7 +248,7 @@ namespace MultiTheremin
             _playListIndex = playListIndex;
 
             // メロディCHの読み込み
-            int melodyCh = _musicInfos.melodyChs[_playListIndex];
+            int melodyCh = _musicInfos.melodyChs[_playListIndex] - 1;
             // The keyboard and the MIDI player get the same melody channel, so they treat the same
             // channel as the melody.
             items.SetMelodyChannel(melodyCh);

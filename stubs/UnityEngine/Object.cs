@@ -140,9 +140,11 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
+            // As in Unity, the object searched from is searched whatever its state; its children
+            // only when active (or includeInactive).
             void Walk(Transform t)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+                if (!includeInactive && t != transform && !t.gameObject.activeInHierarchy) return;
                 list.AddRange(t.gameObject.components.OfType<T>().Where(c => !(c as Component).destroyed));
                 foreach (var child in t.children.ToArray()) Walk(child);
             }

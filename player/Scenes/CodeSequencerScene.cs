@@ -1,0 +1,307 @@
+using ChordSequencer;
+using FM;
+using Panels;
+using ScriptableEvent;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class SceneCompositions
+{
+    /// <summary>The sequence buttons' physics layer (ChordSpawner's overlap mask) and the walls' layer, left out of it.</summary>
+    private const int CodeSequencerSequenceLayer = 8, CodeSequencerWallLayer = 9;
+
+    /// <summary>
+    /// The chord sequencer: chord buttons lying on the y = 0 plane of a 3D world seen from above
+    /// (100 screen pixels a world unit), inside the screen rect "SequenceArea" and its four walls.
+    /// SequenceSpawner builds a scale's chords in a row, ChordSpawner one chord at a free place;
+    /// each button is named "SeqBtn_" + its chord (e.g. SeqBtn_Am). Two mode panels, swapped by
+    /// ModeButton: SequencerPanel (CreateButton → CreatePanel, DeleteButton → DeletePanel) and
+    /// MusicPlayPanel (PlayListButton → PlayListPanel, the song's title, copyright, time); items,
+    /// transpose in key mode, controller and sound buttons.
+    /// </summary>
+    public static void CodeSequencerScene()
+    {
+        LayerMask.SetLayerName(CodeSequencerSequenceLayer, "Sequence");
+        LayerMask.SetLayerName(CodeSequencerWallLayer, "Wall");
+
+        var p = PlayBase();
+        // The world camera looks straight down at the sequence plane; screen up is world +z.
+        var camera = Camera.main;
+        camera.transform.position = new Vector3(0f, 10f, 0f);
+        camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 200f;
+        ((RectTransform)p.chordText.transform).anchoredPosition = new Vector2(-60, 470);
+
+        var director = new GameObject("ChordSequencerDirector").AddComponent<ChordSequencerDirector>();
+        var musicDBManager = new GameObject("MusicDBManager").AddComponent<MusicDBManager>();
+        new GameObject("SequenceContainer").AddComponent<SequenceContainer>();
+
+        var midiMixerPanel = ComposeMidiMixerPanel(p.canvas);
+        ((RectTransform)midiMixerPanel.transform).anchoredPosition = new Vector2(-480, 0);
+        var items = ComposeItems(p, null, midiMixerPanel);
+        var transpose = ComposeTranspose(p);
+        var controller = ComposeController(p);
+        var patchButtons = ComposePatchButtons(p);
+
+        // The area the buttons live in, and its walls.
+        var area = (RectTransform)Compose.UI("SequenceArea", p.canvas, -60, -40, 1240, 600).transform;
+        var walls = new GameObject("PanelWorldBoundaryWalls").AddComponent<PanelWorldBoundaryWalls>();
+        var wallColliders = new BoxCollider[4];
+        string[] wallNames = { "LeftWall", "RightWall", "TopWall", "BottomWall" };
+        for (int i = 0; i < 4; i++)
+        {
+            var wall = new GameObject(wallNames[i]) { layer = CodeSequencerWallLayer };
+            wall.transform.SetParent(walls.transform, false);
+            wallColliders[i] = wall.AddComponent<BoxCollider>();
+        }
+        walls.Set("boundaryPanel", area).Set("worldCamera", camera).Set("fixedY", 0f)
+            .Set("leftWall", wallColliders[0]).Set("rightWall", wallColliders[1])
+            .Set("topWall", wallColliders[2]).Set("bottomWall", wallColliders[3]);
+
+        var template = CodeSequencerButtonTemplate();
+        var sequenceSpawner = new GameObject("SequenceSpawner").AddComponent<SequenceSpawner>()
+            .Set("sequenceButtonPrefab", template).Set("items", items)
+            .Set("midiStreamManager", p.midiStreamManager).Set("soundFontManager", p.soundFontManager)
+            .Set("boundaryPanel", area).Set("worldCamera", camera);
+        var chordSpawner = new GameObject("ChordSpawner").AddComponent<ChordSpawner>()
+            .Set("sequenceButtonPrefab", template).Set("items", items)
+            .Set("midiStreamManager", p.midiStreamManager).Set("soundFontManager", p.soundFontManager)
+            .Set("boundaryPanel", area).Set("worldCamera", camera)
+            .Set("overlapMask", (LayerMask)(1 << CodeSequencerSequenceLayer));
+
+        // Prefabs: UI objects held active under an inactive holder.
+        var prefabs = Compose.UI("Prefabs", p.canvas);
+        prefabs.SetActive(false);
+        var deleteConfirmPrefab = CodeSequencerDeleteConfirm(prefabs.transform);
+
+        // The two mode panels and the button swapping them.
+        var sequencerObject = Compose.UI("SequencerPanel", p.canvas, -60, 330, 1240, 100);
+        sequencerObject.AddComponent<CanvasGroup>();
+        var sequencerPanel = sequencerObject.AddComponent<SequencerPanel>();
+        Compose.Button("CreateButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, -500, 0, 180, 80, "Create");
+        Compose.Button("DeleteButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, -300, 0, 180, 80, "Delete");
+
+        var musicObject = Compose.UI("MusicPlayPanel", p.canvas, -60, 330, 1240, 100);
+        musicObject.AddComponent<CanvasGroup>();
+        var musicPlayPanel = musicObject.AddComponent<MusicPlayPanel>();
+        Compose.Button("PlayListButton", musicObject.transform, musicPlayPanel.OnButtonClicked, -520, 0, 180, 80, "Play list");
+        musicPlayPanel.Set("titleText", Compose.Text("TitleText", musicObject.transform, "", -100, 20, 600, 50))
+            .Set("copyrightText", Compose.Text("CopyrightText", musicObject.transform, "", -100, -30, 600, 40))
+            .Set("playTimeText", Compose.Text("PlayTimeText", musicObject.transform, "", 420, 0, 360, 60));
+        musicObject.SetActive(false);
+
+        var modeButton = Compose.Button("ModeButton", p.canvas, director.OnButtonClicked, -860, -470, 100, 100);
+
+        // The overlays: the play list, the create panel, and (for part 2) the delete and edit panels.
+        var (playListPanel, chordsGenerateToggle) = CodeSequencerPlayList(p.canvas, deleteConfirmPrefab);
+        musicPlayPanel.Set("playListPanel", playListPanel);
+        var deletePanel = CodeSequencerDeletePanel(p.canvas, area, director, items, camera, deleteConfirmPrefab);
+        var editPanel = CodeSequencerEditPanel(p.canvas, area, items, p.midiStreamManager, camera);
+        var createPanel = CodeSequencerCreatePanel(p.canvas, director, deletePanel, deleteConfirmPrefab);
+        sequencerPanel.Set("createPanel", createPanel).Set("deletePanel", deletePanel).Set("editPanel", editPanel)
+            .Set("playListPanel", playListPanel);
+
+        director.Set("soundFontManager", p.soundFontManager)
+            .Set("midiFileManager", p.midiFileManager)
+            .Set("musicDBManager", musicDBManager)
+            .Set("patchButtons", patchButtons)
+            .Set("items", items)
+            .Set("transpose", transpose)
+            .Set("controller", controller)
+            .Set("chordText", p.chordText)
+            .Set("sequencerPanel", sequencerPanel)
+            .Set("musicPlayPanel", musicPlayPanel)
+            .Set("sequenceSpawner", sequenceSpawner)
+            .Set("chordSpawner", chordSpawner)
+            .Set("modePanels", new[] { sequencerObject, musicObject })
+            .Set("modeButton", modeButton)
+            .Set("modeButtonIcons", new[] { Compose.Blank("SequencerModeIcon"), Compose.Blank("MusicPlayModeIcon") })
+            .Set("defaultScaleIndex", 0)
+            .Set("sceneLoader", p.sceneLoader)
+            .Set("chordsGenerateToggle", chordsGenerateToggle);
+
+        var d = director.gameObject;
+        d.Listen(Compose.Event("SoundFontLoad"), director.OnSoundFontLoaded);
+        d.Listen(Compose.Event<GameEventWithInt>("KeyChange"), director.OnKeyChanged);
+        d.Listen(Compose.Event<GameEventWithInt>("PlayListLoad"), director.OnPlayListLoaded);
+        d.Listen(Compose.Event<GameEventWithBool>("ChordsGenerate"), director.OnChordGenerated);
+        d.Listen(Compose.Event<GameEventWithInt>("PlayStatusChange"), director.OnPlayStatusChanged);
+        d.Listen(Compose.Event<GameEventWithString>("FileChordChange"), director.OnChordChanged);
+        ListenSystem(d, director.OnReturnTo, director.OnScreenshoted);
+    }
+
+    /// <summary>
+    /// The sequence button prefab, active under an inactive holder: a 1.2 × 0.8 box on the plane
+    /// (SequenceButton, BoxCollider, a weightless damped Rigidbody, SequenceContainerChild), its
+    /// shaking "Visual" child (ContinuesNoiseShaker, VisualShakeApplier) carrying the label.
+    /// </summary>
+    private static GameObject CodeSequencerButtonTemplate()
+    {
+        var holder = new GameObject("SequencePrefabs");
+        holder.SetActive(false);
+        var button = new GameObject("SequenceButton") { layer = CodeSequencerSequenceLayer };
+        button.transform.SetParent(holder.transform, false);
+        button.AddComponent<BoxCollider>().size = new Vector3(1.2f, 0.4f, 0.8f);
+        var body = button.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.linearDamping = 5f;
+        var visual = new GameObject("Visual");
+        visual.transform.SetParent(button.transform, false);
+        var shaker = visual.AddComponent<ContinuesNoiseShaker>();
+        visual.AddComponent<VisualShakeApplier>();
+        var labelCanvas = new GameObject("LabelCanvas");
+        labelCanvas.transform.SetParent(visual.transform, false);
+        labelCanvas.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+        labelCanvas.transform.localScale = Vector3.one * 0.01f;
+        labelCanvas.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+        var label = Compose.Text("ChordNameText", labelCanvas.transform, "", 0, 0, 120, 80);
+        button.AddComponent<SequenceButton>().Set("chordNameText", label).Set("visualShaker", shaker);
+        button.AddComponent<SequenceContainerChild>();
+        return button;
+    }
+
+    /// <summary>The yes/no prompt prefab (DeleteConfirmPanel: MessageText, NameText, YesButton, NoButton).</summary>
+    private static GameObject CodeSequencerDeleteConfirm(Transform holder)
+    {
+        var panel = Compose.Image("DeleteConfirmPanel", holder, 0, 0, 700, 360).gameObject;
+        panel.AddComponent<DeleteConfirmPanel>()
+            .Set("messageText", Compose.Text("MessageText", panel.transform, "", 0, 100, 640, 100))
+            .Set("nameText", Compose.Text("NameText", panel.transform, "", 0, 20, 640, 60))
+            .Set("yesButton", Compose.Button("YesButton", panel.transform, -150, -110, 200, 80, "Yes"))
+            .Set("noButton", Compose.Button("NoButton", panel.transform, 150, -110, 200, 80, "No"));
+        return panel;
+    }
+
+    /// <summary>A panel shown and hidden by fading (Panel, CanvasGroup), hidden at start.</summary>
+    private static GameObject CodeSequencerPanel(string name, Transform parent, float x, float y, float w, float h)
+    {
+        var g = Compose.Image(name, parent, x, y, w, h).gameObject;
+        g.AddComponent<CanvasGroup>();
+        g.AddComponent<Panel>();
+        g.SetActive(false);
+        return g;
+    }
+
+    /// <summary>A dropdown with the item template CreatePanel lays out (Template/Viewport/Content/Item with its check mark and label).</summary>
+    private static TMP_Dropdown CodeSequencerDropdown(string name, Transform parent, float x, float y, float w)
+    {
+        var dropdown = Compose.Dropdown(name, parent, x, y, w, 70);
+        var templateObject = Compose.UI("Template", dropdown.transform, 0, -190, w, 308);
+        var viewport = Compose.UI("Viewport", templateObject.transform, 0, 0, w, 308);
+        var content = Compose.UI("Content", viewport.transform, 0, 0, w, 68);
+        var item = Compose.Toggle("Item", content.transform, false, 0, 0, w, 60);
+        item.graphic.name = "Item Checkmark";
+        dropdown.template = (RectTransform)templateObject.transform;
+        dropdown.itemText = Compose.Text("Item Label", item.transform, "", 0, 0, w, 60);
+        templateObject.SetActive(false);
+        return dropdown;
+    }
+
+    /// <summary>
+    /// CreatePanel behind its cover: a scale (ScaleDropdown, ScaleCreateButton with its confirm),
+    /// or one chord (ChordBaseDropdown, ChordTypeDropdown, ChordOcDownButton, ChordOcInputField,
+    /// ChordOcUpButton, ChordCreateButton); CloseButton.
+    /// </summary>
+    private static CreatePanel CodeSequencerCreatePanel(Transform canvas, ChordSequencerDirector director, DeletePanel deletePanel, GameObject deleteConfirmPrefab)
+    {
+        var cover = CodeSequencerPanel("CreateCover", canvas, 0, 0, Screen.width, Screen.height);
+        var panelObject = CodeSequencerPanel("CreatePanel", canvas, 0, 0, 1000, 760);
+        var createPanel = panelObject.AddComponent<CreatePanel>();
+        var t = panelObject.transform;
+        var scale = CodeSequencerDropdown("ScaleDropdown", t, -150, 250, 460);
+        Compose.Button("ScaleCreateButton", t, createPanel.OnButtonClicked, 300, 250, 240, 80, "Create scale");
+        var chordBase = CodeSequencerDropdown("ChordBaseDropdown", t, -340, 50, 180);
+        var chordType = CodeSequencerDropdown("ChordTypeDropdown", t, -60, 50, 300);
+        Compose.Button("ChordOcDownButton", t, createPanel.OnButtonClicked, 160, 50, 70, 70, "-");
+        var octave = Compose.InputField("ChordOcInputField", t, 260, 50, 110, 70);
+        Compose.Button("ChordOcUpButton", t, createPanel.OnButtonClicked, 360, 50, 70, 70, "+");
+        Compose.Button("ChordCreateButton", t, createPanel.OnButtonClicked, 0, -120, 300, 80, "Create chord");
+        Compose.Button("CloseButton", t, createPanel.OnButtonClicked, 0, -300, 240, 80, "Close");
+        scale.onValueChanged.AddListener(createPanel.OnScaleDropdownValueChanged);
+        chordBase.onValueChanged.AddListener(createPanel.OnChordBaseDropdownValueChanged);
+        chordType.onValueChanged.AddListener(createPanel.OnChordTypeDropdownValueChanged);
+        return createPanel.Set("scaleDropdown", scale).Set("chordBaseDropdown", chordBase)
+            .Set("chordTypeDropdown", chordType).Set("chordOcInputField", octave)
+            .Set("coverPanel", cover.GetComponent<Panel>()).Set("chordSequencerDirector", director)
+            .Set("createPanel", panelObject.GetComponent<Panel>()).Set("deletePanel", deletePanel)
+            .Set("deleteConfirmPrefab", deleteConfirmPrefab);
+    }
+
+    /// <summary>
+    /// PlayListPanel: its cover and list panels ("PlayListCover", "PlayList"), the list
+    /// (PlayListRecyclerView, items PlayListItem0..), CloseButton, LoadButton and
+    /// ChordsGenerateToggle (on), asking before the song's chords replace the buttons.
+    /// </summary>
+    private static (PlayListPanel, Toggle) CodeSequencerPlayList(Transform canvas, GameObject deleteConfirmPrefab)
+    {
+        var root = Compose.UI("PlayListPanel", canvas, 0, 0, Screen.width, Screen.height);
+        root.AddComponent<CanvasGroup>();
+        var cover = CodeSequencerPanel("PlayListCover", root.transform, 0, 0, Screen.width, Screen.height);
+        var list = CodeSequencerPanel("PlayList", root.transform, 0, 0, 1200, 860);
+        var content = Compose.UI("Content", list.transform, 0, 0, 1100, 600);
+        var item = Compose.Button("PlayListItemTemplate", content.transform, 0, 240, 1000, 100);
+        Compose.Text("TitleText", item.transform, "", 0, 0, 900, 80);
+        Compose.Image("SelectedMark", item.transform, -470, 0, 40, 40);
+        item.gameObject.SetActive(false);
+        var recycler = content.AddComponent<PlayListRecyclerView>();
+        var playListPanel = root.AddComponent<PlayListPanel>();
+        Compose.Button("CloseButton", list.transform, playListPanel.OnButtonClicked, -300, -370, 240, 80, "Close");
+        var loadButton = Compose.Button("LoadButton", list.transform, playListPanel.OnButtonClicked, 300, -370, 240, 80, "Load");
+        var toggle = Compose.Toggle("ChordsGenerateToggle", list.transform, true, 0, -370, 60, 60);
+        Compose.Text("ChordsGenerateText", toggle.transform, "コード生成 / Chords", 160, 0, 240, 60);
+        recycler.Set("playListPanel", playListPanel).Set("itemTemplate", item).Set("content", (RectTransform)content.transform);
+        playListPanel.Set("playListRecyclerView", recycler)
+            .Set("playListPanel", list.GetComponent<Panel>())
+            .Set("coverPanel", cover.GetComponent<Panel>())
+            .Set("playListLoad", Compose.Event<GameEventWithInt>("PlayListLoad"))
+            .Set("chordsGenerateToggle", toggle)
+            .Set("chordsGenerate", Compose.Event<GameEventWithBool>("ChordsGenerate"))
+            .Set("loadButton", loadButton)
+            .Set("confirmChordGeneration", true)
+            .Set("deleteConfirmPrefab", deleteConfirmPrefab);
+        return (playListPanel, toggle);
+    }
+
+    /// <summary>
+    /// DeletePanel over the sequence area (DeleteAllButton, DeleteAllConfirm with YesButton and
+    /// NoButton); a hovered or clicked button asks before it goes. Part 2 of the scene's issue
+    /// carries its jobs on.
+    /// </summary>
+    private static DeletePanel CodeSequencerDeletePanel(Transform canvas, RectTransform area, ChordSequencerDirector director, Items items, Camera camera, GameObject deleteConfirmPrefab)
+    {
+        var panelObject = CodeSequencerPanel("DeletePanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
+        panelObject.GetComponent<Image>().raycastTarget = false;
+        var deletePanel = panelObject.AddComponent<DeletePanel>();
+        var deleteAll = Compose.Button("DeleteAllButton", panelObject.transform, deletePanel.OnButtonClicked, 520, 250, 180, 70, "Delete all");
+        var confirm = Compose.Image("DeleteAllConfirm", panelObject.transform, 0, 0, 700, 360).gameObject;
+        Compose.Text("MessageText", confirm.transform, "すべてのコードを削除しますか？ / Delete all chords?", 0, 80, 640, 100);
+        Compose.Button("YesButton", confirm.transform, deletePanel.OnButtonClicked, -150, -110, 200, 80, "Yes");
+        Compose.Button("NoButton", confirm.transform, deletePanel.OnButtonClicked, 150, -110, 200, 80, "No");
+        return deletePanel.Set("deletePanel", panelObject.GetComponent<Panel>())
+            .Set("chordSequencerDirector", director)
+            .Set("deleteAllConfirmPanel", confirm)
+            .Set("deleteAllButton", deleteAll)
+            .Set("deleteConfirmPrefab", deleteConfirmPrefab)
+            .Set("items", items)
+            .Set("worldCamera", camera)
+            .Set("hitMask", (LayerMask)(1 << CodeSequencerSequenceLayer));
+    }
+
+    /// <summary>
+    /// EditPanel over the sequence area, with what it needs to stay quiet while hidden. Its dialog
+    /// prefab and EditButton come with part 2 of the scene's issue.
+    /// </summary>
+    private static EditPanel CodeSequencerEditPanel(Transform canvas, RectTransform area, Items items, MidiStreamManager midiStreamManager, Camera camera)
+    {
+        var panelObject = CodeSequencerPanel("EditPanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
+        panelObject.GetComponent<Image>().raycastTarget = false;
+        return panelObject.AddComponent<EditPanel>()
+            .Set("editPanel", panelObject.GetComponent<Panel>())
+            .Set("items", items)
+            .Set("midiStreamManager", midiStreamManager)
+            .Set("worldCamera", camera)
+            .Set("hitMask", (LayerMask)(1 << CodeSequencerSequenceLayer));
+    }
+}
