@@ -59,7 +59,7 @@ public static class Game
                 case "exit": return Pointer(Arg(1), "exit");
                 case "down": return Pointer(Arg(1), "down");
                 case "up": return Pointer(Arg(1), "up");
-                case "drag": return Drag(Arg(1), new Vector2(F(2), F(3)));
+                case "drag": return Drag(Arg(1), new Vector2(F(2), F(3)), parts.Length > 4 ? int.Parse(parts[4]) : 0);
                 case "scroll": return Scroll(Arg(1), F(2));
                 case "mouse":
                     Mouse.current.MoveTo(new Vector2(F(1), F(2)));
@@ -204,7 +204,8 @@ public static class Game
         return "";
     }
 
-    private static string Drag(string name, Vector2 to)
+    /// <summary>Drags NAME to the screen point in five moves, then holds it there for hold frames before letting go.</summary>
+    private static string Drag(string name, Vector2 to, int hold = 0)
     {
         var g = Find(name);
         if (g == null) return $"drag: no active object named {name}";
@@ -226,6 +227,7 @@ public static class Game
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.dragHandler);
             Engine.Frames(1);
         }
+        if (hold > 0) Engine.Frames(hold);
         data.dragging = false;
         Mouse.current.leftButton.SetPressed(false);
         ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.endDragHandler);

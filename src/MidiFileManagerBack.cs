@@ -521,8 +521,8 @@ public class MidiFileManagerBack : MonoBehaviour
         
         public void Play()
         {
-            // Pre-read state is resynchronised to the current position first, since fromFirstNote
-            // false resumes from there.
+            // Pre-read state is resynchronised to the current position first, since a paused song
+            // resumes from there.
             previousTick = midiFilePlayer.MPTK_TickCurrent;
             nextChordTriggerIndex = FindNextChordIndex(previousTick);
 

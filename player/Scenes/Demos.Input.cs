@@ -58,19 +58,28 @@ public static partial class SceneCompositions
         Compose.EventSystem();
         new GameObject("SEManager").AddComponent<SEManager>();
 
-        // The message panel comes first and sorts above the name panel, as it covers it.
-        var messageCanvas = Compose.Canvas("MessageCanvas", 20);
-        var messageManager = InputAidNameMessage(messageCanvas.transform);
-
+        var fileNameChange = Compose.Event<GameEventWithString>("FileNameChange");
+        var nameManager = ComposeNameEntry(fileNameChange);
         var canvas = Compose.Canvas("Canvas");
         var director = new GameObject("DemoDirector").AddComponent<NameManager.DemoDirector>();
-        var fileNameChange = Compose.Event<GameEventWithString>("FileNameChange");
         director.gameObject.Listen(fileNameChange, director.OnFileNameChanged);
 
-        var nameManager = InputAidNamePanel(canvas.transform, messageManager, fileNameChange);
         // A scene button cannot hand Open its list of names, so the demo's button does it here.
         Compose.Button("OpenButton", canvas.transform, 0, -400, 300, 80, "Name")
             .onClick.AddListener(() => nameManager.Open("NewFile", new List<string> { "Song1", "Song2" }));
+    }
+
+    /// <summary>
+    /// The name entry, for any scene: the name panel on its own canvas and, before it and sorted
+    /// above it, the message panel for refusals (so while a message shows, its OKButton is the
+    /// one found first). A free name goes to nameChange unless Open is given a submit handler.
+    /// </summary>
+    public static NameManager.NameManager ComposeNameEntry(GameEventWithString nameChange)
+    {
+        var messageCanvas = Compose.Canvas("MessageCanvas", 60);
+        var messageManager = InputAidNameMessage(messageCanvas.transform);
+        var canvas = Compose.Canvas("NameCanvas", 50);
+        return InputAidNamePanel(canvas.transform, messageManager, nameChange);
     }
 
     /// <summary>The message panel the name panel shows its refusals on, under its own canvas (it reads the canvas's scaler).</summary>

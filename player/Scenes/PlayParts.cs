@@ -28,7 +28,7 @@ public static partial class SceneCompositions
     /// MidiExternalFinish), the stream player and its MidiStreamManager, the SoundFontManager
     /// (event SoundFontLoad) and the chord text.
     /// </summary>
-    private static PlayParts PlayBase(bool withExternalPlayer = false)
+    public static PlayParts PlayBase(bool withExternalPlayer = false)
     {
         var p = new PlayParts();
         Compose.MainCamera(new Vector3(0, 0, -10));

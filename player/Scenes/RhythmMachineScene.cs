@@ -56,7 +56,11 @@ public static partial class SceneCompositions
             .Set("fillButtons", fills)
             .Set("midiStreamManager", p.midiStreamManager);
 
+        // Items.Init needs every toggle button, but a drum machine has no melody and no navi lamps:
+        // those two stay hidden; sustain, click-only and panic act on the pads.
         var items = ComposeItems(p);
+        items.transform.Find("MelodyButton").gameObject.SetActive(false);
+        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         // Only the tempo is changed here: the key panel stays hidden.
         var transpose = ComposeTranspose(p);
         ((GameObject)transpose.Get("keyPanel")).SetActive(false);

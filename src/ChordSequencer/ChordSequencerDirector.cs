@@ -299,7 +299,7 @@ namespace ChordSequencer
                 cg.GetOctaveNo(keyNo),  //octaveNo: 60, 66, 68 etc
                 sg.ScaleNames[scaleIndex],   //type name
                 3,      //inversion 0:root 1:first 2:second
-                true//ascending:Descending param（ここでは未使用なので何を入れても影響なし）
+                false//preferFlats：シャープ表記（移調・コード生成で使う ChordGenerator.ToneNames と同じ）
             );
 
             foreach(var (notes, chordName) in notesAndChords)
@@ -483,6 +483,8 @@ namespace ChordSequencer
             midiFileManager.LoadMidiFile(_musicInfos.ids[_playListIndex]-1);
             controller.GetComponent<CanvasGroup>().interactable = true;
 
+            datas.musicInfo.timeSignatureNumerator = _musicInfos.timeSignatureNumerators[_playListIndex];
+            datas.musicInfo.timeSignatureDenominator = _musicInfos.timeSignatureDenominator[_playListIndex];
             musicPlayPanel.SetTime(
                 midiFileManager.GetRemainingBarBeatTickString(
                     datas.musicInfo.timeSignatureNumerator,
@@ -495,6 +497,7 @@ namespace ChordSequencer
             // Stored chord channels are one higher than the 0-based channel, so a stored 2 reads
             // channel 1.
             _chordChannel = _musicInfos.chordChs[_playListIndex] - 1;
+            midiFileManager.SetChordChannel(_chordChannel);
         }
 
         /// <summary>
