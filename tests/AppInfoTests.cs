@@ -35,13 +35,11 @@ sealed class VersionServerProcess : IDisposable
 
         // Built beside the tests (a project reference), so no test builds it again.
         var dll = Path.Combine(Path.GetDirectoryName(typeof(VersionServerProcess).Assembly.Location), "VersionServer.dll");
-        var psi = new ProcessStartInfo("dotnet", $"\"{dll}\" {port} \"{apps}\" \"{LogFile}\"") { RedirectStandardOutput = true, RedirectStandardError = true };
+        var psi = new ProcessStartInfo("dotnet", $"\"{dll}\" {port} \"{apps}\" \"{LogFile}\"") { RedirectStandardOutput = true };
         _process = Process.Start(psi);
-        _process.ErrorDataReceived += (_, _) => { };
-        _process.BeginErrorReadLine();
         string line = _process.StandardOutput.ReadLine();
         Assert.StartsWith("VersionServer listening on", line);
-        _process.BeginOutputReadLine();
+        _ = _process.StandardOutput.ReadToEndAsync();
         Url = $"http://127.0.0.1:{port}";
     }
 

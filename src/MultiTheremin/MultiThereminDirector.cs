@@ -253,6 +253,7 @@ namespace MultiTheremin
             // channel as the melody.
             items.SetMelodyChannel(melodyCh);
             midiFileManager.SetMelodyChannel(melodyCh);
+            midiFileManager.SetChordChannel(_musicInfos.chordChs[_playListIndex] - 1);
 
             // テンポ値の読み込みとスライダーへの反映
             transpose.SetBPM(_musicInfos.bpms[_playListIndex]);
@@ -305,6 +306,8 @@ namespace MultiTheremin
             controller.GetComponent<CanvasGroup>().interactable = true;
 
             // TimeMeter（演奏小節数の表示）の更新
+            datas.musicInfo.timeSignatureNumerator = _musicInfos.timeSignatureNumerators[_playListIndex];
+            datas.musicInfo.timeSignatureDenominator = _musicInfos.timeSignatureDenominator[_playListIndex];
             musicPlayPanel.SetTime(midiFileManager.GetRemainingBarBeatTickString(datas.musicInfo.timeSignatureNumerator, datas.musicInfo.timeSignatureDenominator));    
         }
 

@@ -335,6 +335,15 @@ namespace UnityEngine.Internal
             ActiveSceneName = name;
             Build(compose);
             SceneManager.RaiseLoaded(new Scene(name), LoadSceneMode.Single);
+            // What the new scene destroyed as it woke (a kept singleton's copy) is gone before
+            // its first frame, so it gets no Start.
+            DestroyDue();
+        }
+
+        private static void DestroyDue()
+        {
+            foreach (var (obj, at) in _toDestroy.ToList())
+                if (at <= Time.time) { _toDestroy.Remove((obj, at)); DestroyNow(obj); }
         }
 
         public static void Step()
@@ -364,8 +373,7 @@ namespace UnityEngine.Internal
             foreach (var b in behaviours)
                 if (!b.destroyed && b.started && b.isActiveAndEnabled) Call(b, "LateUpdate");
             Canvas.SendWillRenderCanvases();
-            foreach (var (obj, at) in _toDestroy.ToList())
-                if (at <= Time.time) { _toDestroy.Remove((obj, at)); DestroyNow(obj); }
+            DestroyDue();
             OnEndFrame?.Invoke();
             if (_pendingScene != null) LoadSceneNow(_pendingScene);
         }
