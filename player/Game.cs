@@ -140,9 +140,17 @@ public static class Game
         return Engine.AllGameObjects().Where(g => g.transform.parent == null).ToList().SelectMany(r => Walk(r.transform));
     }
 
-    /// <summary>The first active object named NAME; "Outer/NAME" picks one lying under an object named Outer.</summary>
+    /// <summary>
+    /// The first active object named NAME; "Outer/NAME" picks one lying under an object named Outer;
+    /// "NAME[N]" the N-th (from 0, in hierarchy order) of those so named, for copies sharing a name.
+    /// </summary>
     public static GameObject Find(string name, Func<GameObject, bool> fit = null)
-        => ActiveObjects().FirstOrDefault(g => Named(g, name.Split('/')) && (fit == null || fit(g)));
+    {
+        int n = 0, open = name.LastIndexOf('[');
+        if (name.EndsWith("]") && open > 0 && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out n))
+            name = name.Substring(0, open);
+        return ActiveObjects().Where(g => Named(g, name.Split('/')) && (fit == null || fit(g))).Skip(n).FirstOrDefault();
+    }
 
     private static bool Named(GameObject g, string[] path)
     {

@@ -16,9 +16,11 @@ public static partial class SceneCompositions
     /// (100 screen pixels a world unit), inside the screen rect "SequenceArea" and its four walls.
     /// SequenceSpawner builds a scale's chords in a row, ChordSpawner one chord at a free place;
     /// each button is named "SeqBtn_" + its chord (e.g. SeqBtn_Am). Two mode panels, swapped by
-    /// ModeButton: SequencerPanel (CreateButton → CreatePanel, DeleteButton → DeletePanel) and
-    /// MusicPlayPanel (PlayListButton → PlayListPanel, the song's title, copyright, time); items,
-    /// transpose in key mode, controller and sound buttons.
+    /// ModeButton: SequencerPanel (CreateButton → CreatePanel, DeleteButton → DeletePanel,
+    /// EditButton → EditPanel, SaveButton → the name entry, whose name saves the buttons through
+    /// ChordSequencerDirector.OnDataNameChanged, LoadButton → DataListPanel) and MusicPlayPanel
+    /// (PlayListButton → PlayListPanel, the song's title, copyright, time); items, transpose in key
+    /// mode, controller and sound buttons.
     /// </summary>
     public static void CodeSequencerScene()
     {
@@ -82,6 +84,9 @@ public static partial class SceneCompositions
         var sequencerPanel = sequencerObject.AddComponent<SequencerPanel>();
         Compose.Button("CreateButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, -500, 0, 180, 80, "Create");
         Compose.Button("DeleteButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, -300, 0, 180, 80, "Delete");
+        Compose.Button("EditButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, -100, 0, 180, 80, "Edit");
+        Compose.Button("SaveButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, 300, 0, 180, 80, "Save");
+        Compose.Button("LoadButton", sequencerObject.transform, sequencerPanel.OnButtonClicked, 500, 0, 180, 80, "Load");
 
         var musicObject = Compose.UI("MusicPlayPanel", p.canvas, -60, 330, 1240, 100);
         musicObject.AddComponent<CanvasGroup>();
@@ -94,14 +99,18 @@ public static partial class SceneCompositions
 
         var modeButton = Compose.Button("ModeButton", p.canvas, director.OnButtonClicked, -860, -470, 100, 100);
 
-        // The overlays: the play list, the create panel, and (for part 2) the delete and edit panels.
+        // The overlays: the play list, the delete, edit and create panels, the saved data's list,
+        // and the name entry on its own canvases above them.
         var (playListPanel, chordsGenerateToggle) = CodeSequencerPlayList(p.canvas, deleteConfirmPrefab);
         musicPlayPanel.Set("playListPanel", playListPanel);
         var deletePanel = CodeSequencerDeletePanel(p.canvas, area, director, items, camera, deleteConfirmPrefab);
-        var editPanel = CodeSequencerEditPanel(p.canvas, area, items, p.midiStreamManager, camera);
+        var editPanel = CodeSequencerEditPanel(p.canvas, area, items, p.midiStreamManager, camera, CodeSequencerEditDialog(prefabs.transform));
         var createPanel = CodeSequencerCreatePanel(p.canvas, director, deletePanel, deleteConfirmPrefab);
+        var dataNameChange = Compose.Event<GameEventWithString>("DataNameChange");
+        var nameManager = ComposeNameEntry(dataNameChange);
+        var dataListPanel = CodeSequencerDataList(p.canvas, director, nameManager, deleteConfirmPrefab);
         sequencerPanel.Set("createPanel", createPanel).Set("deletePanel", deletePanel).Set("editPanel", editPanel)
-            .Set("playListPanel", playListPanel);
+            .Set("playListPanel", playListPanel).Set("dataListPanel", dataListPanel).Set("nameManager", nameManager);
 
         director.Set("soundFontManager", p.soundFontManager)
             .Set("midiFileManager", p.midiFileManager)
@@ -129,6 +138,7 @@ public static partial class SceneCompositions
         d.Listen(Compose.Event<GameEventWithBool>("ChordsGenerate"), director.OnChordGenerated);
         d.Listen(Compose.Event<GameEventWithInt>("PlayStatusChange"), director.OnPlayStatusChanged);
         d.Listen(Compose.Event<GameEventWithString>("FileChordChange"), director.OnChordChanged);
+        d.Listen(dataNameChange, director.OnDataNameChanged);
         ListenSystem(d, director.OnReturnTo, director.OnScreenshoted);
     }
 
@@ -290,18 +300,120 @@ public static partial class SceneCompositions
     }
 
     /// <summary>
-    /// EditPanel over the sequence area, with what it needs to stay quiet while hidden. Its dialog
-    /// prefab and EditButton come with part 2 of the scene's issue.
+    /// EditPanel over the sequence area: a hovered or clicked button opens a copy of the edit
+    /// dialog prefab inside it.
     /// </summary>
-    private static EditPanel CodeSequencerEditPanel(Transform canvas, RectTransform area, Items items, MidiStreamManager midiStreamManager, Camera camera)
+    private static EditPanel CodeSequencerEditPanel(Transform canvas, RectTransform area, Items items, MidiStreamManager midiStreamManager, Camera camera, GameObject editDialogPrefab)
     {
         var panelObject = CodeSequencerPanel("EditPanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
         panelObject.GetComponent<Image>().raycastTarget = false;
         return panelObject.AddComponent<EditPanel>()
             .Set("editPanel", panelObject.GetComponent<Panel>())
+            .Set("editDialogPrefab", editDialogPrefab)
             .Set("items", items)
             .Set("midiStreamManager", midiStreamManager)
             .Set("worldCamera", camera)
             .Set("hitMask", (LayerMask)(1 << CodeSequencerSequenceLayer));
+    }
+
+    /// <summary>
+    /// The edit dialog prefab, active under the inactive holder (EditDialog hides itself in Awake
+    /// until Init opens it): ChordNameText (the whole name), BaseNoteText + ChordNameInputField (the
+    /// root and the suffix one may edit) + OnNoteText (the slash bass), PreviewButton (held, it
+    /// sounds the chord: SequencePressHandler), the notes in NoteContent (NoteItem copies, highest
+    /// first), AddNoteDropdown + AddNoteButton, OctaveUpButton, OctaveDownButton, DeleteModeToggle
+    /// (a tapped note is deleted), ResetButton, SaveButton, CloseButton. The note item and the
+    /// drag placeholder are prefabs of their own in the same holder.
+    /// </summary>
+    private static GameObject CodeSequencerEditDialog(Transform holder)
+    {
+        var image = Compose.Image("EditDialog", holder, 0, 0, 620, 580);
+        var dialog = image.gameObject.AddComponent<EditDialog>();
+        var t = image.transform;
+        var chordName = Compose.Text("ChordNameText", t, "", 0, 240, 560, 70);
+        var baseNote = Compose.Text("BaseNoteText", t, "", -250, 160, 70, 60);
+        var input = Compose.InputField("ChordNameInputField", t, -110, 160, 200, 60);
+        input.onValueChanged.AddListener(dialog.OnInputFieldValueChanged);
+        var onNote = Compose.Text("OnNoteText", t, "", 40, 160, 100, 60);
+        var preview = Compose.Button("PreviewButton", t, 200, 160, 180, 60, "");
+        preview.gameObject.AddComponent<SequencePressHandler>().Set("dialog", dialog);
+
+        var content = Compose.UI("NoteContent", t, -140, -70, 260, 360);
+        var layout = content.AddComponent<VerticalLayoutGroup>();
+        layout.spacing = 4f;
+        layout.childForceExpandHeight = false;
+
+        var addNoteDropdown = CodeSequencerDropdown("AddNoteDropdown", t, 100, 70, 140);
+        var addNote = Compose.Button("AddNoteButton", t, 230, 70, 100, 70, "+");
+        var octaveUp = Compose.Button("OctaveUpButton", t, 100, -20, 140, 70, "Oct +");
+        var octaveDown = Compose.Button("OctaveDownButton", t, 230, -20, 100, 70, "Oct -");
+        var deleteMode = Compose.Toggle("DeleteModeToggle", t, false, 60, -110, 60, 60);
+        Compose.Text("DeleteModeText", deleteMode.transform, "削除 / Delete", 140, 0, 200, 60);
+        var reset = Compose.Button("ResetButton", t, 165, -190, 230, 60, "Reset");
+        var save = Compose.Button("SaveButton", t, 100, -260, 140, 60, "Save");
+        var close = Compose.Button("CloseButton", t, 240, -260, 120, 60, "Close");
+
+        dialog.Set("contentRoot", (RectTransform)content.transform)
+            .Set("noteItemPrefab", CodeSequencerNoteItem(holder))
+            .Set("chordNameInput", input).Set("addNoteButton", addNote).Set("saveButton", save)
+            .Set("closeButton", close).Set("resetButton", reset).Set("sequenceButton", preview)
+            .Set("octaveUpButton", octaveUp).Set("octaveDownButton", octaveDown)
+            .Set("addNoteDropdown", addNoteDropdown)
+            .Set("chordNameText", chordName).Set("baseNoteText", baseNote).Set("onNoteText", onNote)
+            .Set("deleteModeToggle", deleteMode).Set("deleteModeTint", image)
+            .Set("placeholderPrefab", (RectTransform)CodeSequencerNoteSlot(holder).transform);
+        return image.gameObject;
+    }
+
+    /// <summary>A note of the edit dialog (NoteItem with its label "Text", a sprite for each of the five note colours).</summary>
+    private static NoteItem CodeSequencerNoteItem(Transform holder)
+    {
+        var button = Compose.Button("NoteItem", holder, 0, 0, 240, 48, "");
+        button.gameObject.AddComponent<LayoutElement>();
+        button.gameObject.AddComponent<CanvasGroup>();
+        var sprites = new Sprite[5];
+        for (int i = 0; i < sprites.Length; i++) sprites[i] = Compose.Blank("NoteItem" + i);
+        return button.gameObject.AddComponent<NoteItem>()
+            .Set("label", button.GetComponentInChildren<TextMeshProUGUI>(true))
+            .Set("sprites", sprites);
+    }
+
+    /// <summary>The gap a dragged note leaves in the list.</summary>
+    private static GameObject CodeSequencerNoteSlot(Transform holder)
+    {
+        var slot = Compose.UI("NoteSlot", holder, 0, 0, 240, 48);
+        slot.AddComponent<LayoutElement>();
+        return slot;
+    }
+
+    /// <summary>
+    /// DataListPanel: its cover and list panels ("DataListCover", "DataList"), the saved names
+    /// (DataListRecyclerView, items DataItem0.., newest first), CloseButton, RenameButton (through
+    /// the name entry), DeleteButton (asking first) and LoadButton.
+    /// </summary>
+    private static DataListPanel CodeSequencerDataList(Transform canvas, ChordSequencerDirector director, NameManager.NameManager nameManager, GameObject deleteConfirmPrefab)
+    {
+        var root = Compose.UI("DataListPanel", canvas, 0, 0, Screen.width, Screen.height);
+        root.AddComponent<CanvasGroup>();
+        var cover = CodeSequencerPanel("DataListCover", root.transform, 0, 0, Screen.width, Screen.height);
+        var list = CodeSequencerPanel("DataList", root.transform, 0, 0, 1000, 860);
+        var content = Compose.UI("Content", list.transform, 0, 40, 900, 660);
+        var item = Compose.Button("DataItemTemplate", content.transform, 0, 280, 860, 80);
+        Compose.Text("NameText", item.transform, "", 20, 0, 760, 70);
+        Compose.Image("SelectedMark", item.transform, -400, 0, 40, 40);
+        item.gameObject.SetActive(false);
+        var recycler = content.AddComponent<DataListRecyclerView>();
+        var dataListPanel = root.AddComponent<DataListPanel>();
+        Compose.Button("CloseButton", list.transform, dataListPanel.OnButtonClicked, -345, -370, 210, 80, "Close");
+        Compose.Button("RenameButton", list.transform, dataListPanel.OnButtonClicked, -115, -370, 210, 80, "Rename");
+        Compose.Button("DeleteButton", list.transform, dataListPanel.OnButtonClicked, 115, -370, 210, 80, "Delete");
+        Compose.Button("LoadButton", list.transform, dataListPanel.OnButtonClicked, 345, -370, 210, 80, "Load");
+        recycler.Set("dataListPanel", dataListPanel).Set("itemTemplate", item).Set("content", (RectTransform)content.transform);
+        return dataListPanel.Set("dataListRecyclerView", recycler)
+            .Set("dataListPanel", list.GetComponent<Panel>())
+            .Set("coverPanel", cover.GetComponent<Panel>())
+            .Set("chordSequencerDirector", director)
+            .Set("nameManager", nameManager)
+            .Set("deleteConfirmPrefab", deleteConfirmPrefab);
     }
 }

@@ -26,6 +26,10 @@ namespace UnityEngine.Events
         {
             var copy = (UnityEventOf<TAction>)MemberwiseClone();
             copy.listeners = new List<TAction>(listeners);
+            // As Unity's persistent listeners: one wired to an object inside the copied tree calls its copy.
+            for (int i = 0; i < copy.listeners.Count; i++)
+                if (copy.listeners[i].Target is UnityEngine.Object o && map.TryGetValue(o, out var m))
+                    copy.listeners[i] = (TAction)Delegate.CreateDelegate(typeof(TAction), m, copy.listeners[i].Method);
             return copy;
         }
     }
