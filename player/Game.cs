@@ -31,6 +31,8 @@ public static class Game
         Engine.RunInitializeMethods(assembly);
         Engine.LoadSceneNow(scene);
         Engine.RunAfterSceneLoadMethods(assembly);
+        // The first frame runs before the scene is seen, as in Unity: Start has set it up.
+        Engine.Frames(1);
     }
 
     /// <summary>Carries out one typed command and gives what it prints.</summary>

@@ -21,11 +21,11 @@ sealed class VersionServerProcess : IDisposable
     private readonly Process _process;
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "versionserver-test-" + Guid.NewGuid().ToString("N"));
 
-    public VersionServerProcess(string version = "1.4", string build = "20260917134759")
+    public VersionServerProcess(string version = "1.4", string build = "20260917134759", string appName = "Program")
     {
         Directory.CreateDirectory(_dir);
         string apps = Path.Combine(_dir, "apps.json");
-        File.WriteAllText(apps, $"{{ \"Program\": {{ \"version\": \"{version}\", \"build\": \"{build}\" }} }}");
+        File.WriteAllText(apps, $"{{ \"{appName}\": {{ \"version\": \"{version}\", \"build\": \"{build}\" }} }}");
         LogFile = Path.Combine(_dir, "access_infos.log");
 
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -100,10 +100,9 @@ public class AppInfoTests : GameTest
     [Fact]
     public void UnknownAppNameLogsTheErrorAndShowsNoPanel()
     {
-        using var server = new VersionServerProcess();
+        using var server = new VersionServerProcess(appName: "Other");
         Game.ServerUrl = server.Url;
         Start("AppInfoManagerDemo");
-        Find<AppInfoManager.AppInfoManager>().appName = "Unknown";
         RunUntil(() => LogCount("エラー: 404") == 1 && LogCount("送信成功") == 1);
 
         Assert.False(Find<GameObject>("UpdateCautionPanel").activeInHierarchy);

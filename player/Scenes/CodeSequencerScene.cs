@@ -335,7 +335,8 @@ public static partial class SceneCompositions
         var input = Compose.InputField("ChordNameInputField", t, -110, 160, 200, 60);
         input.onValueChanged.AddListener(dialog.OnInputFieldValueChanged);
         var onNote = Compose.Text("OnNoteText", t, "", 40, 160, 100, 60);
-        var preview = Compose.Button("PreviewButton", t, 200, 160, 180, 60, "");
+        var preview = Compose.Button("PreviewButton", t, 200, 160, 180, 60);
+        Compose.Text("PreviewText", preview.transform, "", 0, 0, 180, 60);
         preview.gameObject.AddComponent<SequencePressHandler>().Set("dialog", dialog);
 
         var content = Compose.UI("NoteContent", t, -140, -70, 260, 360);
@@ -365,16 +366,17 @@ public static partial class SceneCompositions
         return image.gameObject;
     }
 
-    /// <summary>A note of the edit dialog (NoteItem with its label "Text", a sprite for each of the five note colours).</summary>
+    /// <summary>A note of the edit dialog (NoteItem with its label "NoteText", a sprite for each of the five note colours).</summary>
     private static NoteItem CodeSequencerNoteItem(Transform holder)
     {
-        var button = Compose.Button("NoteItem", holder, 0, 0, 240, 48, "");
+        var button = Compose.Button("NoteItem", holder, 0, 0, 240, 48);
+        var label = Compose.Text("NoteText", button.transform, "", 0, 0, 240, 48);
         button.gameObject.AddComponent<LayoutElement>();
         button.gameObject.AddComponent<CanvasGroup>();
         var sprites = new Sprite[5];
         for (int i = 0; i < sprites.Length; i++) sprites[i] = Compose.Blank("NoteItem" + i);
         return button.gameObject.AddComponent<NoteItem>()
-            .Set("label", button.GetComponentInChildren<TextMeshProUGUI>(true))
+            .Set("label", label)
             .Set("sprites", sprites);
     }
 
