@@ -276,8 +276,7 @@ public static partial class SceneCompositions
 
     /// <summary>
     /// DeletePanel over the sequence area (DeleteAllButton, DeleteAllConfirm with YesButton and
-    /// NoButton); a hovered or clicked button asks before it goes. Part 2 of the scene's issue
-    /// carries its jobs on.
+    /// NoButton); a hovered or clicked button asks before it goes, in a copy of the yes/no prefab.
     /// </summary>
     private static DeletePanel CodeSequencerDeletePanel(Transform canvas, RectTransform area, ChordSequencerDirector director, Items items, Camera camera, GameObject deleteConfirmPrefab)
     {
