@@ -9,9 +9,6 @@ using UnityEngine.UI;
 namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 4610, Justified = 520 }
-    public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4, Justified = 8 }
-    public enum VerticalAlignmentOptions { Top = 256, Middle = 512, Bottom = 1024 }
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16 }
 
@@ -21,27 +18,13 @@ namespace TMPro
     {
         private string _text = "";
         public virtual string text { get => _text; set => _text = value ?? ""; }
-        public void SetText(string value) => text = value;
-        public void SetText(string format, float arg0) => text = string.Format(format.Replace("{0}", "{0:0.##}"), arg0);
         public float fontSize { get; set; } = 36f;
         public bool enableAutoSizing { get; set; }
-        public float fontSizeMin { get; set; }
-        public float fontSizeMax { get; set; }
         public TMP_FontAsset font { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public HorizontalAlignmentOptions horizontalAlignment { get; set; }
-        public VerticalAlignmentOptions verticalAlignment { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
-        public TextOverflowModes overflowMode { get; set; }
-        public bool richText { get; set; } = true;
         public Vector4 margin { get; set; }
-        public float characterSpacing { get; set; }
-        public float lineSpacing { get; set; }
-        public Color32 faceColor { get => color; set => color = value; }
-        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
-        public int maxVisibleCharacters { get; set; } = 99999;
 
         /// <summary>An estimate: each character half the font size wide, each line 1.2 times it high.</summary>
         public Vector2 GetPreferredValues(string s)
@@ -51,15 +34,10 @@ namespace TMPro
             foreach (var l in lines) longest = Math.Max(longest, l.Length);
             return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
         }
-        public Vector2 GetPreferredValues() => GetPreferredValues(text);
         public Vector2 GetPreferredValues(string s, float width, float height) => GetPreferredValues(s);
-        public float preferredWidth => GetPreferredValues().x;
-        public float preferredHeight => GetPreferredValues().y;
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_Dropdown : Selectable
     {
@@ -68,9 +46,7 @@ namespace TMPro
         {
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
@@ -78,11 +54,9 @@ namespace TMPro
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public TMP_Text captionText { get; set; }
-        public Image captionImage { get; set; }
         public TMP_Text itemText { get; set; }
         public RectTransform template { get; set; }
         public int value { get => _value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int v) => Set(v, false);
         private void Set(int v, bool notify)
         {
             v = options.Count == 0 ? 0 : Mathf.Clamp(v, 0, options.Count - 1);
@@ -97,37 +71,19 @@ namespace TMPro
             if (captionText != null) captionText.text = options.Count > 0 && _value < options.Count ? options[_value].text : "";
         }
         public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> list) { foreach (var s in list) options.Add(new OptionData(null, s)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); _value = 0; RefreshShownValue(); }
-        public void Show() { }
-        public void Hide() { }
     }
 
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
         private string _text = "";
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
-        public bool readOnly { get; set; }
-        public bool isFocused { get; private set; }
-        public int caretPosition { get; set; }
         public string text { get => _text; set => Set(value, true); }
-        public void SetTextWithoutNotify(string v) => Set(v, false);
         private void Set(string v, bool notify)
         {
             v ??= "";
@@ -137,8 +93,5 @@ namespace TMPro
             if (textComponent != null) textComponent.text = v;
             if (notify) onValueChanged.Invoke(v);
         }
-        public void ActivateInputField() { isFocused = true; onSelect.Invoke(_text); }
-        public void DeactivateInputField(bool clearSelection = false) { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(_text); }
-        public override void Select() { base.Select(); ActivateInputField(); }
     }
 }

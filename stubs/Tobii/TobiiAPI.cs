@@ -9,7 +9,6 @@ namespace Tobii.Gaming
         internal bool recent;
         public Vector2 Screen { get; internal set; }
         public bool IsRecent() => recent;
-        public bool IsValid => recent;
     }
 
     public struct HeadPose

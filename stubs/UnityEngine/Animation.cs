@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal string stateName;
         public bool IsName(string name) => stateName == name;
-        public int shortNameHash => Animator.StringToHash(stateName ?? "");
     }
 
     /// <summary>Remembers the state it was told to play and its parameters.</summary>
@@ -19,23 +18,11 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _params = new Dictionary<string, object>();
         private string _state;
 
-        public float speed { get; set; } = 1f;
-
         public void Play(string stateName) => _state = stateName;
-        public void Play(string stateName, int layer) => _state = stateName;
-        public void Play(string stateName, int layer, float normalizedTime) => _state = stateName;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { stateName = _state };
 
         public void SetInteger(string name, int value) => _params[name] = value;
         public int GetInteger(string name) => _params.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetFloat(string name, float value) => _params[name] = value;
-        public float GetFloat(string name) => _params.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetBool(string name, bool value) => _params[name] = value;
-        public bool GetBool(string name) => _params.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetTrigger(string name) => _params[name] = true;
-        public void ResetTrigger(string name) => _params.Remove(name);
-
-        public static int StringToHash(string name) => name.Aggregate(17, (h, c) => h * 31 + c);
     }
 
     [Serializable]
@@ -43,7 +30,6 @@ namespace UnityEngine
     {
         public float time, value, inTangent, outTangent;
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     /// <summary>A curve through its keys, straight between neighbouring keys, flat beyond the ends.</summary>
@@ -53,20 +39,6 @@ namespace UnityEngine
         private List<Keyframe> _keys;
 
         public AnimationCurve(params Keyframe[] keys) { _keys = keys.OrderBy(k => k.time).ToList(); }
-
-        public Keyframe[] keys { get => _keys.ToArray(); set => _keys = value.OrderBy(k => k.time).ToList(); }
-        public int length => _keys.Count;
-        public Keyframe this[int index] => _keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            int i = _keys.FindIndex(k => k.time >= key.time);
-            if (i >= 0 && _keys[i].time == key.time) return -1;
-            if (i < 0) i = _keys.Count;
-            _keys.Insert(i, key);
-            return i;
-        }
 
         public float Evaluate(float time)
         {
@@ -83,8 +55,6 @@ namespace UnityEngine
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
             => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => Linear(timeStart, valueStart, timeEnd, valueEnd);
     }
 
     [Serializable]

@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public sealed class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
         public static void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
     }
 
@@ -17,12 +16,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; private set; }
-        public int frequency { get; private set; } = 44100;
-        public int channels { get; private set; } = 2;
-        public int samples => (int)(length * frequency);
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency };
 
         /// <summary>A blank placeholder clip standing for a missing sound file.</summary>
         public static AudioClip Blank(string name, float length = 1f) => new AudioClip { name = name, length = length };
@@ -41,19 +34,10 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying { get { Advance(); return _playing && !_paused; } }
-
-        /// <summary>The playhead in seconds: it follows Time.time while the clip plays.</summary>
-        public float time
-        {
-            get { Advance(); return _time; }
-            set { _time = value; _startAt = Time.time - value / Mathf.Max(pitch, 1e-4f); }
-        }
 
         private void Advance()
         {
@@ -80,15 +64,10 @@ namespace UnityEngine
             Debug.Log("Audio play " + oneShot.name);
         }
         public void Stop() { _playing = false; _paused = false; _time = 0f; }
-        public void Pause() { if (!_playing || _paused) return; Advance(); _paused = true; }
-        public void UnPause() { if (!_paused) return; _paused = false; _startAt = Time.time - _time / Mathf.Max(pitch, 1e-4f); }
 
         /// <summary>Silence: nothing is ever mixed.</summary>
         public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
     }
-
-    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
 }
 
 namespace UnityEngine.Audio
@@ -117,9 +96,6 @@ namespace UnityEngine.Audio
             foreach (var g in groupNames) AddGroup(g);
         }
 
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioMixerGroup[] groups => _groups.ToArray();
-
         public AudioMixerGroup AddGroup(string groupName)
         {
             var g = _groups.FirstOrDefault(x => x.name == groupName);
@@ -144,6 +120,5 @@ namespace UnityEngine.Audio
             value = 0f;
             return false;
         }
-        public bool ClearFloat(string name) => _params.Remove(name);
     }
 }

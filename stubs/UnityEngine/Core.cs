@@ -13,11 +13,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static double timeAsDouble => time;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get => _timeScale; set => _timeScale = Math.Max(0f, value); }
 
         internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0f; frameCount = 0; _timeScale = 1f; }
@@ -44,24 +40,12 @@ namespace UnityEngine
             Logged?.Invoke(type, text);
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e?.ToString());
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, "Assertion failed: " + message); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d = 0f) { }
-        public static void DrawRay(Vector3 a, Vector3 b, Color c, float d = 0f) { }
-        public static bool isDebugBuild => true;
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, OSXEditor, LinuxEditor }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
@@ -91,18 +75,7 @@ namespace UnityEngine
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Program");
             set => _persistent = value;
         }
-        public static string temporaryCachePath => Path.GetTempPath();
-        public static string productName => "Program";
-        public static string companyName => "";
         public static string version => "1.4";
-        public static string unityVersion => "6000.0";
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.Japanese;
-        public static int targetFrameRate { get; set; } = 60;
-        public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void Quit() => Quit(0);
@@ -111,36 +84,25 @@ namespace UnityEngine
             Debug.Log("Application.Quit");
             Internal.Engine.QuitRequested = true;
         }
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
     }
-
-    public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 43 }
 
     public struct Resolution
     {
         public int width, height;
         public RefreshRate refreshRateRatio;
     }
-    public struct RefreshRate { public uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public struct RefreshRate { public uint numerator, denominator; }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     #region Attributes
@@ -150,17 +112,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.All)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class MinAttribute : Attribute { public MinAttribute(float min) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
     [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string name) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
@@ -168,7 +122,6 @@ namespace UnityEngine
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type a, Type b) { m_Type0 = a; m_Type1 = b; }
-        public RequireComponent(Type a, Type b, Type c) { m_Type0 = a; m_Type1 = b; m_Type2 = c; }
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
@@ -198,19 +151,14 @@ namespace UnityEngine.SceneManagement
     {
         public Scene(string name) { this.name = name; }
         public string name { get; }
-        public bool IsValid() => !string.IsNullOrEmpty(name);
-        public bool isLoaded => IsValid();
     }
 
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
+        internal static void ResetEvents() { sceneLoaded = null; }
         internal static void RaiseLoaded(Scene s, LoadSceneMode m) => sceneLoaded?.Invoke(s, m);
         public static Scene GetActiveScene() => new Scene(Internal.Engine.ActiveSceneName);
         public static void LoadScene(string sceneName) => Internal.Engine.LoadScene(sceneName);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Internal.Engine.LoadScene(sceneName);
-        public static int sceneCount => 1;
     }
 }

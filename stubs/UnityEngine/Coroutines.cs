@@ -35,20 +35,9 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed;
         protected void Complete() { isDone = true; completed?.Invoke(this); }
         /// <summary>Waits in real time, up to a frame's length, for an operation that runs in real time.</summary>
@@ -62,12 +51,10 @@ namespace UnityEngine
         private object _waiting;
         private float _waitUntil;
         internal bool done;
-        internal IEnumerator Root { get; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            Root = routine;
             _stack.Push(routine);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: the objects of the loaded scenes, MonoBehaviour messages,
-// coroutines and Invoke, fixed-step time, end-of-frame destroys and scene loads, and the
+// coroutines, fixed-step time, end-of-frame destroys and scene loads, and the
 // registered scene compositions. The console player and the tests drive it with Step().
 using System;
 using System.Collections;
@@ -230,7 +230,6 @@ namespace UnityEngine.Internal
                 {
                     SetField(mb, "awoken", false); SetField(mb, "started", false);
                     SetField(mb, "coroutines", new List<Coroutine>());
-                    SetField(mb, "invokes", new List<(string, float, float)>());
                 }
                 go.components.Add(copy);
                 map[c] = copy;
@@ -365,7 +364,6 @@ namespace UnityEngine.Internal
             foreach (var b in behaviours)
             {
                 if (b.destroyed || !b.isActiveAndEnabled) continue;
-                RunInvokes(b);
                 foreach (var co in b.coroutines.ToList()) if (!co.done) co.Step();
                 b.coroutines.RemoveAll(co => co.done);
             }
@@ -376,17 +374,6 @@ namespace UnityEngine.Internal
             DestroyDue();
             OnEndFrame?.Invoke();
             if (_pendingScene != null) LoadSceneNow(_pendingScene);
-        }
-
-        private static void RunInvokes(MonoBehaviour b)
-        {
-            foreach (var inv in b.invokes.ToList())
-            {
-                if (inv.at > Time.time) continue;
-                b.invokes.Remove(inv);
-                if (inv.repeat >= 0f) b.invokes.Add((inv.method, inv.at + Math.Max(inv.repeat, FrameTime), inv.repeat));
-                Call(b, inv.method);
-            }
         }
 
         public static void Frames(int n)

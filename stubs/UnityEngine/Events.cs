@@ -8,7 +8,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase
     {
@@ -20,8 +19,6 @@ namespace UnityEngine.Events
         protected List<TAction> listeners = new List<TAction>();
         public void AddListener(TAction call) => listeners.Add(call);
         public void RemoveListener(TAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => listeners.Count;
         internal override UnityEventBase CloneFor(Dictionary<object, object> map)
         {
             var copy = (UnityEventOf<TAction>)MemberwiseClone();
@@ -50,11 +47,5 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventOf<UnityAction<T0, T1>>
     {
         public void Invoke(T0 arg0, T1 arg1) { foreach (var l in listeners.ToArray()) l(arg0, arg1); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventOf<UnityAction<T0, T1, T2>>
-    {
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var l in listeners.ToArray()) l(arg0, arg1, arg2); }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set { _vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public int vertexCount => _vertices.Length;
-        public int subMeshCount => 1;
         public Bounds bounds { get; set; }
 
         /// <summary>Indices three per triangle; each must name an existing vertex.</summary>
@@ -38,8 +36,6 @@ namespace UnityEngine
                 RecalculateBounds();
             }
         }
-
-        public void Clear() { _vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _triangles = new int[0]; bounds = default; }
 
         public void RecalculateBounds()
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
     }
 
     /// <summary>Public fields filled from JSON by name (System.Text.Json with fields included).</summary>
@@ -24,10 +23,6 @@ namespace UnityEngine
     {
         private static readonly JsonSerializerOptions _options = new JsonSerializerOptions { IncludeFields = true };
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, _options);
-        public static object FromJson(string json, Type type) => JsonSerializer.Deserialize(json, type, _options);
-        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj?.GetType() ?? typeof(object), _options);
-        public static string ToJson(object obj, bool prettyPrint)
-            => JsonSerializer.Serialize(obj, obj?.GetType() ?? typeof(object), new JsonSerializerOptions { IncludeFields = true, WriteIndented = prettyPrint });
     }
 }
 
@@ -37,7 +32,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] bytes = new byte[0];
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
-        public byte[] data => bytes;
         public bool isDone { get; internal set; }
         public void Dispose() { }
     }
@@ -77,7 +71,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
-        public bool isDone => _operation != null && _operation.isDone;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET);
         public static UnityWebRequest Post(string uri, WWWForm formData) => new UnityWebRequest(uri, kHttpVerbPOST) { _form = formData };
@@ -117,7 +110,6 @@ namespace UnityEngine.Networking
             _operation.Finish();
         }
 
-        public void Abort() { }
         public void Dispose() => downloadHandler?.Dispose();
     }
 }

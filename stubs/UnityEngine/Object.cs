@@ -12,7 +12,6 @@ namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
-    public enum HideFlags { None, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -22,8 +21,6 @@ namespace UnityEngine
         private string _name = "";
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
 
         public static bool operator ==(Object a, Object b)
         {
@@ -38,13 +35,11 @@ namespace UnityEngine
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => Engine.KeepOnLoad(target);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Engine.Instantiate(original, parent, instantiateInWorldSpace);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
@@ -57,12 +52,9 @@ namespace UnityEngine
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => Engine.FindAll<T>(inactive == FindObjectsInactive.Include).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => Engine.FindAll<T>(false).FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>() where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object => Engine.FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(inactive);
     }
 
     public sealed class GameObject : Object
@@ -83,13 +75,10 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public SceneManagement.Scene scene => new SceneManagement.Scene(keptOnLoad ? "DontDestroyOnLoad" : Engine.ActiveSceneName);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -129,10 +118,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
@@ -161,13 +147,6 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-        public void SendMessage(string methodName) => Engine.Call(this, methodName);
     }
 
     public class Behaviour : Component
@@ -191,9 +170,6 @@ namespace UnityEngine
     {
         internal bool awoken, started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<(string method, float at, float repeat)> invokes = new List<(string, float, float)>();
-
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -202,16 +178,6 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Call(this, methodName));
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines) if (c.Root == routine) c.done = true; }
-        public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; }
-
-        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
 
         public static void print(object message) => Debug.Log(message);
     }

@@ -34,20 +34,11 @@ namespace UnityEngine
         }
 
         private int _mask;
-        public int value { get => _mask; set => _mask = value; }
         public static implicit operator int(LayerMask mask) => mask._mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 
         /// <summary>The project's layer settings: a scene composition names its own layers here.</summary>
         public static void SetLayerName(int layer, string name) => _names[layer] = name;
-        public static int NameToLayer(string layerName) => Array.IndexOf(_names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? _names[layer] ?? "" : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public struct RaycastHit
@@ -56,14 +47,10 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public static partial class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
 
@@ -84,10 +71,6 @@ namespace UnityEngine
             return Engine.FindAll<Collider>(false).Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger));
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
-
         /// <summary>The nearest collider whose world bounds the ray enters within maxDistance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
@@ -103,19 +86,9 @@ namespace UnityEngine
             return found;
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var hits = new List<RaycastHit>();
-            foreach (var c in Candidates(layerMask, q))
-                if (RayBox(ray, c.bounds, out float d, out var normal) && d <= maxDistance)
-                    hits.Add(new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = normal });
-            return hits.OrderBy(h => h.distance).ToArray();
-        }
-
         /// <summary>Does the box (center, half extents, rotation) overlap any collider's bounds?</summary>
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layermask, QueryTriggerInteraction queryTriggerInteraction)
             => OverlapBox(center, halfExtents, orientation, layermask, queryTriggerInteraction).Length > 0;
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents) => CheckBox(center, halfExtents, Quaternion.identity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction q)
         {
@@ -161,14 +134,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            if (!Physics.RayBox(ray, bounds, out float d, out var n) || d > maxDistance) return false;
-            hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d), normal = n };
-            return true;
-        }
-        public Vector3 ClosestPoint(Vector3 position) { var b = bounds; return Vector3.Min(Vector3.Max(position, b.min), b.max); }
 
         /// <summary>The world box around the local box center ± half size.</summary>
         protected Bounds WorldBox(Vector3 center, Vector3 size)
@@ -192,7 +157,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         public override Bounds bounds
         {
             get
@@ -209,19 +173,14 @@ namespace UnityEngine
     /// A body moved by the loop each physics step: gravity, the forces added since the last step
     /// and damping change the velocity, frozen axes stay put, then the transform moves by velocity
     /// times the step, and is pushed back out of any solid collider it ran into (the velocity
-    /// into that collider is dropped). Kinematic bodies only move by MovePosition.
+    /// into that collider is dropped). Kinematic bodies do not move.
     /// </summary>
     public class Rigidbody : Component
     {
-        private Vector3 _velocity, _angularVelocity, _accel;
-        private Vector3? _movePosition;
-        private Quaternion? _moveRotation;
+        private Vector3 _velocity, _accel;
 
         public float mass { get; set; } = 1f;
         public float linearDamping { get; set; }
-        public float drag { get => linearDamping; set => linearDamping = value; }
-        public float angularDamping { get; set; } = 0.05f;
-        public float angularDrag { get => angularDamping; set => angularDamping = value; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
@@ -230,12 +189,8 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public Vector3 linearVelocity { get => _velocity; set => _velocity = Freeze(value); }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
-        public Vector3 angularVelocity { get => _angularVelocity; set => _angularVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
         public void AddForce(Vector3 force, ForceMode mode)
         {
             float m = Mathf.Max(mass, 1e-7f);
@@ -247,10 +202,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: linearVelocity += force; break;
             }
         }
-        public void MovePosition(Vector3 position) => _movePosition = position;
-        public void MoveRotation(Quaternion rot) => _moveRotation = rot;
-        public void Sleep() { _velocity = Vector3.zero; _angularVelocity = Vector3.zero; _accel = Vector3.zero; }
-        public void WakeUp() { }
 
         private bool Frozen(int axis) => (constraints & (RigidbodyConstraints)(2 << axis)) != 0;
         private Vector3 Freeze(Vector3 v)
@@ -261,14 +212,6 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
-            if (_moveRotation.HasValue) { transform.rotation = _moveRotation.Value; _moveRotation = null; }
-            if (_movePosition.HasValue)
-            {
-                var target = _movePosition.Value;
-                _movePosition = null;
-                if (isKinematic) { transform.position = target; return; }
-                MoveTo(target);
-            }
             if (isKinematic) { _accel = Vector3.zero; return; }
 
             var accel = _accel + (useGravity ? Physics.gravity : Vector3.zero);

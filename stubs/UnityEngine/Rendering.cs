@@ -20,14 +20,12 @@ namespace UnityEngine
         public float depth { get; set; }
         public Color backgroundColor { get; set; } = Color.black;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         private float? _aspect;
         /// <summary>Width over height: the target's unless set (ResetAspect goes back to the target's).</summary>
         public float aspect { get => _aspect ?? (float)pixelWidth / pixelHeight; set => _aspect = value; }
-        public void ResetAspect() => _aspect = null;
 
         private float HalfHeightAt(float depth) => orthographic ? orthographicSize : depth * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -44,8 +42,6 @@ namespace UnityEngine
             var local = new Vector3((screen.x / pixelWidth - 0.5f) * 2f * hw, (screen.y / pixelHeight - 0.5f) * 2f * hh, screen.z);
             return transform.position + transform.rotation * local;
         }
-        public Vector3 WorldToViewportPoint(Vector3 world) { var s = WorldToScreenPoint(world); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 v) => ScreenToWorldPoint(new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z));
         public Ray ScreenPointToRay(Vector3 screen)
         {
             if (orthographic)
@@ -56,7 +52,6 @@ namespace UnityEngine
             var p = ScreenToWorldPoint(new Vector3(screen.x, screen.y, 1f));
             return new Ray(transform.position, p - transform.position);
         }
-        public void Render() { if (targetTexture != null) targetTexture.rendered++; }
     }
 
     /// <summary>A texture keeps its pixels (row by row from the bottom, as Unity stores them).</summary>
@@ -91,10 +86,8 @@ namespace UnityEngine
             this.width = width; this.height = height; this.format = format;
             pixels = new Color[width * height];
         }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) : this(width, height, format, mipChain) { }
         public Color GetPixel(int x, int y) => Pixel(x, y);
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
         public Color32[] GetPixels32(int miplevel) => GetPixels32();
@@ -102,8 +95,6 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
         public Color GetPixelBilinear(float u, float v) => Bilinear(u, v);
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public bool Reinitialize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
 
         /// <summary>Copies the rect of RenderTexture.active (the screen, black, when none) to (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -113,15 +104,12 @@ namespace UnityEngine
                 for (int x = 0; x < (int)source.width; x++)
                     SetPixel(destX + x, destY + y, src != null ? src.Pixel((int)source.x + x, (int)source.y + y) : Color.black);
         }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.black, 16).ToArray()); return t; } }
     }
 
     public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7, DefaultHDR = 9 }
 
     public class RenderTexture : Texture
     {
-        internal int rendered;
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
@@ -130,7 +118,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
     }
 
     public static class Graphics
@@ -149,10 +136,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
         /// <summary>A blank placeholder sprite standing for missing art.</summary>
         public static Sprite Blank(string name) => new Sprite { name = name, texture = new Texture2D(1, 1), rect = new Rect(0, 0, 100, 100) };
     }
@@ -160,7 +143,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -168,22 +150,12 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _props = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; foreach (var p in source._props) _props[p.Key] = p.Value; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public void SetColor(string n, Color c) => _props[n] = c;
-        public Color GetColor(string n) => _props.TryGetValue(n, out var v) ? (Color)v : Color.white;
         public void SetFloat(string n, float f) => _props[n] = f;
         public float GetFloat(string n) => _props.TryGetValue(n, out var v) ? (float)v : 0f;
-        public void SetTexture(string n, Texture t) => _props[n] = t;
-        public Texture GetTexture(string n) => _props.TryGetValue(n, out var v) ? (Texture)v : null;
-        public void SetVector(string n, Vector4 v) => _props[n] = v;
-        public bool HasProperty(string n) => true;
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) { var o = (ScriptableObject)Activator.CreateInstance(type, true); o.name = type.Name; return o; }
     }
 }
@@ -193,10 +165,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material material { get; set; }
-        public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] materials { get; set; } = new Material[0];
-        public int sortingOrder { get; set; }
         private Bounds? _localBounds;
         /// <summary>The box the renderer draws in, in its own space: as set, else its MeshFilter's mesh bounds (a mesh renderer), else a unit cube.</summary>
         public Bounds localBounds

@@ -14,8 +14,6 @@ namespace UnityEngine
         public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; _bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(_bytes);
-        public byte[] bytes => (byte[])_bytes.Clone();
-        public long dataSize => _bytes.Length;
         public override string ToString() => text;
     }
 
@@ -29,7 +27,6 @@ namespace UnityEngine
         /// or null when there is none. Anything else: null.
         /// </summary>
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -55,7 +52,5 @@ namespace UnityEngine
             return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
                 .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == stem && !f.EndsWith(".meta"));
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

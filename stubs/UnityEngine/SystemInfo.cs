@@ -39,15 +39,6 @@ namespace UnityEngine
 
         /// <summary>Physical memory in MB, as the runtime sees it.</summary>
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static string deviceModel
-        {
-            get
-            {
-                try { if (File.Exists("/sys/class/dmi/id/product_name")) return File.ReadAllText("/sys/class/dmi/id/product_name").Trim(); }
-                catch (IOException) { } catch (UnauthorizedAccessException) { }
-                return Environment.MachineName;
-            }
-        }
 
         // No graphics device: nothing is drawn.
         public static string graphicsDeviceName => "Null Device";
@@ -139,17 +130,12 @@ namespace UnityEngine.Profiling
     public static class Profiler
     {
         public static long usedHeapSizeLong => GC.GetTotalMemory(false);
-        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
     }
 }
 
 namespace UnityEngine.Assertions
 {
-    /// <summary>Failed assertions are logged, as in a player build.</summary>
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) => Debug.Assert(condition, message ?? "Value was False");
-        public static void IsNotNull(object value, string message = null) => Debug.Assert(!IsNull(value), message ?? "Value was Null");
-        private static bool IsNull(object v) => v == null || (v is Object o && o == null);
     }
 }

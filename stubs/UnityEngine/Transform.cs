@@ -7,8 +7,6 @@ using UnityEngine.Internal;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentValue;
@@ -16,7 +14,6 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
-        public bool hasChanged { get; set; }
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root => parentValue == null ? this : parentValue.root;
@@ -53,9 +50,7 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
 
         public Transform Find(string n)
         {
@@ -82,8 +77,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -92,23 +85,12 @@ namespace UnityEngine
             var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public void Translate(Vector3 t) => position += rotation * t;
-        public void Translate(Vector3 t, Space space) => position += space == Space.World ? t : rotation * t;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(Vector3 euler, Space space) { if (space == Space.World) rotation = Quaternion.Euler(euler) * rotation; else Rotate(euler); }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
-        public void LookAt(Transform target) => LookAt(target.position);
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
     }
 
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
@@ -120,11 +102,6 @@ namespace UnityEngine
         {
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get => localPosition;
-            set => localPosition = value;
         }
 
         private Vector2 ParentSize => parentValue is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
@@ -167,12 +144,6 @@ namespace UnityEngine
             corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-        }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
-            corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
         }
     }
 }

@@ -14,14 +14,10 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerMoveHandler : IEventSystemHandler { void OnPointerMove(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public class UIBehaviour : MonoBehaviour
     {
@@ -30,26 +26,19 @@ namespace UnityEngine.EventSystems
 
     public class AbstractEventData
     {
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public void Reset() => used = false;
     }
 
     public class BaseEventData : AbstractEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public GameObject selectedObject { get; set; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public Vector3 worldPosition;
         public Vector2 screenPosition;
         public int sortingOrder;
-        public int depth;
-        public bool isValid => gameObject != null;
     }
 
     public class PointerEventData : BaseEventData
@@ -61,21 +50,11 @@ namespace UnityEngine.EventSystems
         public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool dragging { get; set; }
-        public bool eligibleForClick { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public Camera enterEventCamera { get; set; }
         public Camera pressEventCamera { get; set; }
-        public List<GameObject> hovered { get; set; } = new List<GameObject>();
     }
 
     public enum EventTriggerType
@@ -85,7 +64,7 @@ namespace UnityEngine.EventSystems
     }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
-        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IDropHandler, IScrollHandler
+        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
 
@@ -110,7 +89,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnBeginDrag(PointerEventData d) => Execute(EventTriggerType.BeginDrag, d);
         public virtual void OnDrag(PointerEventData d) => Execute(EventTriggerType.Drag, d);
         public virtual void OnEndDrag(PointerEventData d) => Execute(EventTriggerType.EndDrag, d);
-        public virtual void OnDrop(PointerEventData d) => Execute(EventTriggerType.Drop, d);
         public virtual void OnScroll(PointerEventData d) => Execute(EventTriggerType.Scroll, d);
     }
 
@@ -127,22 +105,12 @@ namespace UnityEngine.EventSystems
             }
             set => _current = value;
         }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public bool alreadySelecting => false;
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         /// <summary>UI graphics with raycastTarget under the screen point, topmost first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             raycastResults.AddRange(Graphic.HitTest(eventData.position));
-        }
-
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            var p = InputSystem.Mouse.current.position.ReadValue();
-            return Graphic.HitTest(p).Any();
         }
     }
 

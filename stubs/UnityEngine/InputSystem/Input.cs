@@ -25,7 +25,6 @@ namespace UnityEngine.InputSystem
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
         public bool wasReleasedThisFrame => _releasedFrame == Time.frameCount;
-        public float ReadValue() => isPressed ? 1f : 0f;
         /// <summary>Sets the button for the next frame that runs.</summary>
         public void SetPressed(bool pressed)
         {
@@ -39,13 +38,10 @@ namespace UnityEngine.InputSystem
     {
         internal Vector2 value;
         public Vector2 ReadValue() => value;
-        public float x => value.x;
-        public float y => value.y;
     }
 
     public class InputDevice
     {
-        public bool enabled => true;
     }
 
     public class Pointer : InputDevice
@@ -62,8 +58,6 @@ namespace UnityEngine.InputSystem
     {
         public static new Mouse current { get; private set; } = new Mouse();
         public ButtonControl leftButton => press;
-        public ButtonControl rightButton { get; } = new ButtonControl();
-        public ButtonControl middleButton { get; } = new ButtonControl();
         public Vector2Control scroll { get; } = new Vector2Control();
         public void WarpCursorPosition(Vector2 p) => MoveTo(p);
         public void SetScroll(Vector2 s) => scroll.value = s;
@@ -89,11 +83,6 @@ namespace UnityEngine.InputSystem
         }
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
-        public KeyControl rightCtrlKey => this[Key.RightCtrl];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
         public static void ResetState() => current = new Keyboard();
     }
 }
