@@ -39,22 +39,24 @@ public class DwellSliderTests : GameTest
         Assert.Equal(0f, fill.fillAmount);
     }
 
-    [Fact]
-    public void SetDwellSliderActiveFalse_HidesEverySlider_AndNewOnesStayHidden()
+    [Theory]
+    [InlineData("BarSliderDemo", "BarSlider")]
+    [InlineData("CircleSliderDemo", "CircleSlider")]
+    public void SetDwellSliderActiveFalse_HidesEverySlider_AndNewOnesStayHidden(string demo, string slider)
     {
-        Start("BarSliderDemo");
+        Start(demo);
         Do("frames 1");
         var loader = new GameObject("SceneLoader").AddComponent<SceneLoader>();
         loader.SetDwellSliderActive(false);
         Do("frames 1");
-        Assert.Contains("no active object named BarSlider", Do("enter BarSlider"));
+        Assert.Contains("no active object named " + slider, Do("enter " + slider));
 
         // A copy made afterwards (as lists instantiate their buttons) hides its slider on enable.
         var copy = Object.Instantiate(Find<Button>("DwellButton").gameObject, Find<Canvas>("Canvas").transform);
-        Assert.False(copy.GetComponentInChildren<BarSlider.BarSlider>(true).gameObject.activeSelf);
+        Assert.False(copy.transform.Find(slider).gameObject.activeSelf);
 
         loader.SetDwellSliderActive(true);
-        Do("frames 1", "enter BarSlider", "frames 95");
+        Do("frames 1", "enter " + slider, "frames 95");
         Assert.Equal(1, LogCount("Dwell Button Pushed."));
     }
 }

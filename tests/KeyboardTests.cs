@@ -83,13 +83,13 @@ public class KeyboardTests : GameTest
         // 03_evening_bell in F major: A#m6 (A# C# F G) brings C#; Csus4 takes it away.
         OpenSong(2);
         Assert.Contains("再生開始: 03_evening_bell tempo=100", Log);
-        Assert.Empty(During("enter NotePalette/C#5", "exit NotePalette/C#5").Where(l => l.StartsWith("MIDI NoteOn ch15")));
+        Assert.DoesNotContain(During("enter NotePalette/C#5", "exit NotePalette/C#5"), l => l.StartsWith("MIDI NoteOn ch15"));
         for (int i = 0; i < 900 && Text("ChordText") != "A#m6"; i++) Do("frames 1");
         Assert.Equal("A#m6", Text("ChordText"));
         Assert.Contains("MIDI NoteOn ch15 note61 vel100", During("enter NotePalette/C#5", "exit NotePalette/C#5"));
         for (int i = 0; i < 300 && Text("ChordText") != "Csus4"; i++) Do("frames 1");
         Assert.Equal("Csus4", Text("ChordText"));
-        Assert.Empty(During("enter NotePalette/C#5", "exit NotePalette/C#5").Where(l => l.StartsWith("MIDI NoteOn ch15")));
+        Assert.DoesNotContain(During("enter NotePalette/C#5", "exit NotePalette/C#5"), l => l.StartsWith("MIDI NoteOn ch15"));
     }
 
     [Fact]

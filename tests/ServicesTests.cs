@@ -128,14 +128,15 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void LoadOfAMissingKeyGivesTheDefaultOrThrows()
+    public void MissingSettingsFallBackToTheirDefaults()
     {
+        // The settings file exists but holds neither key: the sound settings load with a default,
+        // the gaze pointer loads without one and falls back when that throws.
+        ES3.Save("Other", 1, "Settings.es3");
         Start();
-        ES3.Save("LocaleNo", 1, "Settings.es3");
 
-        Assert.Equal(7, ES3.Load("Missing", "Settings.es3", 7));
-        Assert.Equal(1, ES3.Load("LocaleNo", "Settings.es3", 0));
-        Assert.Throws<KeyNotFoundException>(() => ES3.Load<int>("Missing", "Settings.es3"));
+        Assert.Equal(0.5f, Find<UnityEngine.UI.Slider>("BGMSlider").value, 3);
+        Assert.Equal(0.79f, (float)Find<TobiiGazePointer.TobiiGazePointer>().Get("_filterSmoothingFactor"), 3);
     }
 
     [Fact]
