@@ -184,16 +184,6 @@ public static partial class SceneCompositions
         return panel;
     }
 
-    /// <summary>A panel shown and hidden by fading (Panel, CanvasGroup), hidden at start.</summary>
-    private static GameObject CodeSequencerPanel(string name, Transform parent, float x, float y, float w, float h)
-    {
-        var g = Compose.Image(name, parent, x, y, w, h).gameObject;
-        g.AddComponent<CanvasGroup>();
-        g.AddComponent<Panel>();
-        g.SetActive(false);
-        return g;
-    }
-
     /// <summary>A dropdown with the item template CreatePanel lays out (Template/Viewport/Content/Item with its check mark and label).</summary>
     private static TMP_Dropdown CodeSequencerDropdown(string name, Transform parent, float x, float y, float w)
     {
@@ -216,8 +206,8 @@ public static partial class SceneCompositions
     /// </summary>
     private static CreatePanel CodeSequencerCreatePanel(Transform canvas, ChordSequencerDirector director, DeletePanel deletePanel, GameObject deleteConfirmPrefab)
     {
-        var cover = CodeSequencerPanel("CreateCover", canvas, 0, 0, Screen.width, Screen.height);
-        var panelObject = CodeSequencerPanel("CreatePanel", canvas, 0, 0, 1000, 760);
+        var cover = HiddenPanel("CreateCover", canvas, 0, 0, Screen.width, Screen.height);
+        var panelObject = HiddenPanel("CreatePanel", canvas, 0, 0, 1000, 760);
         var createPanel = panelObject.AddComponent<CreatePanel>();
         var t = panelObject.transform;
         var scale = CodeSequencerDropdown("ScaleDropdown", t, -150, 250, 460);
@@ -240,35 +230,16 @@ public static partial class SceneCompositions
     }
 
     /// <summary>
-    /// PlayListPanel: its cover and list panels ("PlayListCover", "PlayList"), the list
-    /// (PlayListRecyclerView, items PlayListItem0..), CloseButton, LoadButton and
-    /// ChordsGenerateToggle (on), asking before the song's chords replace the buttons.
+    /// The play list with ChordsGenerateToggle (on), asking before the song's chords replace the
+    /// buttons.
     /// </summary>
     private static (PlayListPanel, Toggle) CodeSequencerPlayList(Transform canvas, GameObject deleteConfirmPrefab)
     {
-        var root = Compose.UI("PlayListPanel", canvas, 0, 0, Screen.width, Screen.height);
-        root.AddComponent<CanvasGroup>();
-        var cover = CodeSequencerPanel("PlayListCover", root.transform, 0, 0, Screen.width, Screen.height);
-        var list = CodeSequencerPanel("PlayList", root.transform, 0, 0, 1200, 860);
-        var content = Compose.UI("Content", list.transform, 0, 0, 1100, 600);
-        var item = Compose.Button("PlayListItemTemplate", content.transform, 0, 240, 1000, 100);
-        Compose.Text("TitleText", item.transform, "", 0, 0, 900, 80);
-        Compose.Image("SelectedMark", item.transform, -470, 0, 40, 40);
-        item.gameObject.SetActive(false);
-        var recycler = content.AddComponent<PlayListRecyclerView>();
-        var playListPanel = root.AddComponent<PlayListPanel>();
-        Compose.Button("CloseButton", list.transform, playListPanel.OnButtonClicked, -300, -370, 240, 80, "Close");
-        var loadButton = Compose.Button("LoadButton", list.transform, playListPanel.OnButtonClicked, 300, -370, 240, 80, "Load");
-        var toggle = Compose.Toggle("ChordsGenerateToggle", list.transform, true, 0, -370, 60, 60);
+        var playListPanel = ComposePlayList(canvas);
+        var toggle = Compose.Toggle("ChordsGenerateToggle", playListPanel.transform.Find("PlayList"), true, 0, -370, 60, 60);
         Compose.Text("ChordsGenerateText", toggle.transform, "コード生成 / Chords", 160, 0, 240, 60);
-        recycler.Set("playListPanel", playListPanel).Set("itemTemplate", item).Set("content", (RectTransform)content.transform);
-        playListPanel.Set("playListRecyclerView", recycler)
-            .Set("playListPanel", list.GetComponent<Panel>())
-            .Set("coverPanel", cover.GetComponent<Panel>())
-            .Set("playListLoad", Compose.Event<GameEventWithInt>("PlayListLoad"))
-            .Set("chordsGenerateToggle", toggle)
+        playListPanel.Set("chordsGenerateToggle", toggle)
             .Set("chordsGenerate", Compose.Event<GameEventWithBool>("ChordsGenerate"))
-            .Set("loadButton", loadButton)
             .Set("confirmChordGeneration", true)
             .Set("deleteConfirmPrefab", deleteConfirmPrefab);
         return (playListPanel, toggle);
@@ -280,7 +251,7 @@ public static partial class SceneCompositions
     /// </summary>
     private static DeletePanel CodeSequencerDeletePanel(Transform canvas, RectTransform area, ChordSequencerDirector director, Items items, Camera camera, GameObject deleteConfirmPrefab)
     {
-        var panelObject = CodeSequencerPanel("DeletePanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
+        var panelObject = HiddenPanel("DeletePanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
         panelObject.GetComponent<Image>().raycastTarget = false;
         var deletePanel = panelObject.AddComponent<DeletePanel>();
         var deleteAll = Compose.Button("DeleteAllButton", panelObject.transform, deletePanel.OnButtonClicked, 520, 250, 180, 70, "Delete all");
@@ -304,7 +275,7 @@ public static partial class SceneCompositions
     /// </summary>
     private static EditPanel CodeSequencerEditPanel(Transform canvas, RectTransform area, Items items, MidiStreamManager midiStreamManager, Camera camera, GameObject editDialogPrefab)
     {
-        var panelObject = CodeSequencerPanel("EditPanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
+        var panelObject = HiddenPanel("EditPanel", canvas, area.anchoredPosition.x, area.anchoredPosition.y, area.sizeDelta.x, area.sizeDelta.y);
         panelObject.GetComponent<Image>().raycastTarget = false;
         return panelObject.AddComponent<EditPanel>()
             .Set("editPanel", panelObject.GetComponent<Panel>())
@@ -396,8 +367,8 @@ public static partial class SceneCompositions
     {
         var root = Compose.UI("DataListPanel", canvas, 0, 0, Screen.width, Screen.height);
         root.AddComponent<CanvasGroup>();
-        var cover = CodeSequencerPanel("DataListCover", root.transform, 0, 0, Screen.width, Screen.height);
-        var list = CodeSequencerPanel("DataList", root.transform, 0, 0, 1000, 860);
+        var cover = HiddenPanel("DataListCover", root.transform, 0, 0, Screen.width, Screen.height);
+        var list = HiddenPanel("DataList", root.transform, 0, 0, 1000, 860);
         var content = Compose.UI("Content", list.transform, 0, 40, 900, 660);
         var item = Compose.Button("DataItemTemplate", content.transform, 0, 280, 860, 80);
         Compose.Text("NameText", item.transform, "", 20, 0, 760, 70);

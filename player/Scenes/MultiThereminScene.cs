@@ -77,7 +77,7 @@ public static partial class SceneCompositions
 
         var items = ComposeItems(p);
         var transpose = ComposeTranspose(p);
-        var playList = ComposeThereminPlayList(p);
+        var playList = ComposePlayList(p.canvas);
 
         musicPlayPanel.Set("titleText", Compose.Text("TitleText", musicPanelObject.transform, "", -100, 490, 600, 60))
             .Set("copyrightText", Compose.Text("CopyrightText", musicPanelObject.transform, "", -100, 440, 600, 50))
@@ -107,43 +107,5 @@ public static partial class SceneCompositions
         d.Listen(Compose.Event<GameEventWithInt>("PlayStatusChange"), director.OnPlayStatusChanged);
         d.Listen(Compose.Event<GameEventWithString>("FileChordChange"), director.OnChordChanged);
         ListenSystem(d, director.OnReturnTo, director.OnScreenshoted);
-    }
-
-    /// <summary>
-    /// The play list over the scene: a cover and the list panel (each a Panel, hidden at start),
-    /// the list's items (PlayListItem0, 1 ... copies of an inactive template with TitleText and
-    /// SelectedMark), LoadButton and CloseButton; event PlayListLoad.
-    /// </summary>
-    private static PlayListPanel ComposeThereminPlayList(PlayParts p)
-    {
-        var root = Compose.UI("PlayListPanel", p.canvas, 0, 0, 1920, 1080);
-        root.AddComponent<CanvasGroup>();
-        var playListPanel = root.AddComponent<PlayListPanel>();
-
-        var cover = Compose.Image("PlayListCover", root.transform, 0, 0, 1920, 1080);
-        cover.color = new Color(0f, 0f, 0f, 0.5f);
-        cover.gameObject.AddComponent<CanvasGroup>();
-        var coverPanel = cover.gameObject.AddComponent<Panel>();
-        cover.gameObject.SetActive(false);
-
-        var list = Compose.Image("PlayList", root.transform, 0, 0, 1000, 800).gameObject;
-        list.AddComponent<CanvasGroup>();
-        var listPanel = list.AddComponent<Panel>();
-        var recycler = list.AddComponent<PlayListRecyclerView>();
-        var content = (RectTransform)Compose.UI("Content", list.transform, 0, 50, 900, 600).transform;
-        var template = Compose.Button("PlayListItemTemplate", list.transform, 0, 300, 900, 100);
-        Compose.Text("TitleText", template.transform, "", 40, 0, 780, 80);
-        Compose.Image("SelectedMark", template.transform, -410, 0, 60, 60);
-        template.gameObject.SetActive(false);
-        var loadButton = Compose.Button("LoadButton", list.transform, playListPanel.OnButtonClicked, 200, -330, 240, 90, "Load");
-        Compose.Button("CloseButton", list.transform, playListPanel.OnButtonClicked, -200, -330, 240, 90, "Close");
-        list.SetActive(false);
-
-        recycler.Set("playListPanel", playListPanel).Set("itemTemplate", template).Set("content", content);
-        return playListPanel.Set("playListRecyclerView", recycler)
-            .Set("playListPanel", listPanel)
-            .Set("coverPanel", coverPanel)
-            .Set("playListLoad", Compose.Event<GameEventWithInt>("PlayListLoad"))
-            .Set("loadButton", loadButton);
     }
 }

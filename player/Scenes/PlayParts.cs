@@ -1,6 +1,8 @@
 using System.Linq;
+using FM;
 using GuitarPlay;
 using MidiPlayerTK;
+using Panels;
 using ScriptableEvent;
 using TMPro;
 using UnityEngine;
@@ -172,4 +174,43 @@ public static partial class SceneCompositions
         panel.Listen(Compose.Event("SoundFontLoad"), patchButtons.OnSoundFontLoaded);
         return patchButtons;
     }
+
+    /// <summary>A panel hidden at start that shows and hides itself with a fade (Panels.Panel).</summary>
+    private static GameObject HiddenPanel(string name, Transform parent, float x, float y, float w, float h)
+    {
+        var g = Compose.Image(name, parent, x, y, w, h).gameObject;
+        g.AddComponent<CanvasGroup>();
+        g.AddComponent<Panel>();
+        g.SetActive(false);
+        return g;
+    }
+
+    /// <summary>
+    /// The play list over the scene: its cover and list panels ("PlayListCover", "PlayList"), the
+    /// list (PlayListRecyclerView, items PlayListItem0 .. copies of an inactive template with
+    /// TitleText and SelectedMark), CloseButton and LoadButton; event PlayListLoad.
+    /// </summary>
+    private static PlayListPanel ComposePlayList(Transform canvas)
+    {
+        var root = Compose.UI("PlayListPanel", canvas, 0, 0, Screen.width, Screen.height);
+        root.AddComponent<CanvasGroup>();
+        var cover = HiddenPanel("PlayListCover", root.transform, 0, 0, Screen.width, Screen.height);
+        var list = HiddenPanel("PlayList", root.transform, 0, 0, 1200, 860);
+        var content = Compose.UI("Content", list.transform, 0, 0, 1100, 600);
+        var item = Compose.Button("PlayListItemTemplate", content.transform, 0, 240, 1000, 100);
+        Compose.Text("TitleText", item.transform, "", 0, 0, 900, 80);
+        Compose.Image("SelectedMark", item.transform, -470, 0, 40, 40);
+        item.gameObject.SetActive(false);
+        var recycler = content.AddComponent<PlayListRecyclerView>();
+        var playListPanel = root.AddComponent<PlayListPanel>();
+        Compose.Button("CloseButton", list.transform, playListPanel.OnButtonClicked, -300, -370, 240, 80, "Close");
+        var loadButton = Compose.Button("LoadButton", list.transform, playListPanel.OnButtonClicked, 300, -370, 240, 80, "Load");
+        recycler.Set("playListPanel", playListPanel).Set("itemTemplate", item).Set("content", (RectTransform)content.transform);
+        return playListPanel.Set("playListRecyclerView", recycler)
+            .Set("playListPanel", list.GetComponent<Panel>())
+            .Set("coverPanel", cover.GetComponent<Panel>())
+            .Set("playListLoad", Compose.Event<GameEventWithInt>("PlayListLoad"))
+            .Set("loadButton", loadButton);
+    }
 }
+
