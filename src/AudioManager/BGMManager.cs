@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace AudioManager
@@ -25,7 +23,7 @@ namespace AudioManager
         private const float TimeEpsilon = 0.0001f;
 
         private AudioSource _audioSource;
-        private readonly Dictionary<string, AudioClip> _clipCache = new();
+        private AudioClipCache _clips;
 
         private bool _isFadingOut;
         private float _fadeTime;
@@ -47,17 +45,7 @@ namespace AudioManager
             }
             _audioSource.playOnAwake = false;
 
-            // All: every path in BGMPath is loaded now.
-            if (cacheType == AudioCacheType.All)
-            {
-                foreach (var field in typeof(BGMPath).GetFields(BindingFlags.Public | BindingFlags.Static))
-                {
-                    if (field.IsLiteral && field.FieldType == typeof(string))
-                    {
-                        LoadClip((string)field.GetRawConstantValue());
-                    }
-                }
-            }
+            _clips = new AudioClipCache(cacheType, typeof(BGMPath));
         }
 
         #endregion
@@ -74,7 +62,7 @@ namespace AudioManager
         /// <param name="isLoop">ループするか（BGMなので既定はループ）</param>
         public void Play(string audioPath, float volumeRate = 1f, float delay = 0f, float pitch = 1f, bool isLoop = true)
         {
-            var audioClip = LoadClip(audioPath);
+            var audioClip = _clips.Load(audioPath);
             if (audioClip == null)
             {
                 Debug.LogError($"BGM \"{audioPath}\" is not found");
@@ -146,21 +134,6 @@ namespace AudioManager
             }
 
             _audioSource.volume = _fadeStartVolume * (1f - _fadeTime / _fadeDuration);
-        }
-
-        private AudioClip LoadClip(string audioPath)
-        {
-            if (string.IsNullOrEmpty(audioPath)) return null;
-            if (_clipCache.TryGetValue(audioPath, out var cached) && cached != null) return cached;
-
-            var audioClip = Resources.Load<AudioClip>(audioPath);
-            // None keeps nothing; Used keeps what has been played; All was filled in Init.
-            if (audioClip != null && cacheType != AudioCacheType.None)
-            {
-                _clipCache[audioPath] = audioClip;
-            }
-
-            return audioClip;
         }
     }
 }

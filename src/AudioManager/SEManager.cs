@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace AudioManager
@@ -30,7 +29,7 @@ namespace AudioManager
         private const float TimeEpsilon = 0.0001f;
 
         private Channel[] _channels = Array.Empty<Channel>();
-        private readonly Dictionary<string, AudioClip> _clipCache = new();
+        private AudioClipCache _clips;
         /// <summary>
         /// Counts plays, so the channel started longest ago can be taken when all are busy.
         /// </summary>
@@ -74,17 +73,7 @@ namespace AudioManager
                 _channels[i] = new Channel { source = sources[i] };
             }
 
-            // All: every path in SEPath is loaded now.
-            if (cacheType == AudioCacheType.All)
-            {
-                foreach (var field in typeof(SEPath).GetFields(BindingFlags.Public | BindingFlags.Static))
-                {
-                    if (field.IsLiteral && field.FieldType == typeof(string))
-                    {
-                        LoadClip((string)field.GetRawConstantValue());
-                    }
-                }
-            }
+            _clips = new AudioClipCache(cacheType, typeof(SEPath));
         }
 
         #endregion
@@ -102,7 +91,7 @@ namespace AudioManager
         /// <param name="callback">再生が終わった時に呼ばれる</param>
         public void Play(string audioPath, float volumeRate = 1f, float delay = 0f, float pitch = 1f, bool isLoop = false, Action callback = null)
         {
-            var audioClip = LoadClip(audioPath);
+            var audioClip = _clips.Load(audioPath);
             if (audioClip == null)
             {
                 // The callback still runs so waiting callers continue.
@@ -240,21 +229,6 @@ namespace AudioManager
             }
 
             return oldest;
-        }
-
-        private AudioClip LoadClip(string audioPath)
-        {
-            if (string.IsNullOrEmpty(audioPath)) return null;
-            if (_clipCache.TryGetValue(audioPath, out var cached) && cached != null) return cached;
-
-            var audioClip = Resources.Load<AudioClip>(audioPath);
-            // None keeps nothing; Used keeps what has been played; All was filled in Init.
-            if (audioClip != null && cacheType != AudioCacheType.None)
-            {
-                _clipCache[audioPath] = audioClip;
-            }
-
-            return audioClip;
         }
     }
 }
