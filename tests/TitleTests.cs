@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using AudioManager;
 using ChordSequencer;
 using KeyboardPlay;
@@ -154,5 +156,20 @@ public class TitleTests : GameTest
         Assert.Equal(Datas.Mode.KeyboardPlay, Object.FindAnyObjectByType<MusicSelectDirector>().datas.mode);
         Assert.Equal(1, LogCount("Audio play BGM/maou_bgm_acoustic41"));
         Assert.False(BannerShowing);
+    }
+
+    [Fact]
+    public void ShiftPOnTheTitleWritesATitleScenePng()
+    {
+        Start();
+        Do("frames 1", "key shift P", "frames 2");
+        var file = Log.Single(l => l.StartsWith("Screenshot ")).Substring("Screenshot ".Length);
+        try
+        {
+            Assert.Equal(Path.GetFullPath(Path.Combine(Application.dataPath, "..", "MY_DATA", "Screenshots")), Path.GetDirectoryName(file));
+            Assert.Matches(@"^TitleScene_\d{14}\.png$", Path.GetFileName(file));
+            Assert.True(File.Exists(file));
+        }
+        finally { File.Delete(file); }
     }
 }

@@ -26,6 +26,7 @@ public static partial class SceneCompositions
             .Set("sceneLoader", sceneLoader)
             .Set("locales", locales);
         director.gameObject.Listen(localeChange, director.OnLocaleChanged);
+        director.gameObject.Listen(Compose.Event("Screenshot"), director.OnScreenshoted);
 
         // Two rows of three: the play modes (which pick a song first) above, the others below.
         var modes = new[]

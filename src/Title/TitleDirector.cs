@@ -27,6 +27,7 @@ namespace Title
         #endregion //*******************************************************************************
 
         private LocaleManager.LocaleManager _localeManager;
+        private HelpSystem.ShortcutManager _shortcutManager;
         /// <summary>
         /// Set once a mode is chosen, so a second click during the fade does not load twice.
         /// </summary>
@@ -37,6 +38,7 @@ namespace Title
         {
             // Hands this scene's datas to the scene loader before any transition can use it.
             sceneLoader.datas = datas;
+            _shortcutManager = FindAnyObjectByType<HelpSystem.ShortcutManager>();
 
             // The language module lives under the kept system root, so it is looked up rather
             // than referenced: a reloaded title's own copy is destroyed on load.
@@ -101,6 +103,16 @@ namespace Title
         public void OnLocaleChanged(int localeNo)
         {
             datas.locale = (Locale)localeNo;
+        }
+
+        /// <summary>
+        /// スクリーンショットのショートカットが押されたときに呼ばれる（Screenshotイベントから）
+        /// </summary>
+        public void OnScreenshoted()
+        {
+            // Second resolution: two screenshots in the same second get the same name.
+            string fileName = SceneManager.GetActiveScene().name + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+            _shortcutManager.TakeScreenshot(datas.dataDir, fileName);
         }
         #endregion //*******************************************************************************
 
