@@ -44,6 +44,7 @@ public class GuitarRhythmTests : GameTest
         Assert.Equal("GuitarPlayScene", Scene);
         Assert.Contains("MIDI PatchChange ch15 patch24", Log);
         Assert.Equal("D", Text("ChordText"));
+        Assert.Null(Game.Find("NaviLampButton"));
 
         // D: A2 D3 F#3 A3 D4 F#4, string 0 the lowest; exit stops it.
         Assert.Equal(new[] { "MIDI NoteOn ch15 note45 vel100" }, NoteOns(During("enter NoteLoap0")));
@@ -122,6 +123,7 @@ public class GuitarRhythmTests : GameTest
         Assert.Contains("MIDI NoteOn ch3 note69 vel100", Log);
         Assert.Equal("D", Text("ChordText"));
         Assert.Null(Game.Find("KeyUpButton"));
+        Assert.Null(Game.Find("NaviLampButton"));
 
         Do("frames 1");
         var bars = Text("PlayTimeText");

@@ -4,6 +4,7 @@ using KeyboardPlay;
 using MidiPlayerTK;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -75,6 +76,27 @@ public class KeyboardTests : GameTest
         Do("click StopButton");
         Assert.Equal("", Text("ChordText"));
         Assert.DoesNotContain(During("frames 120"), l => l.StartsWith("MIDI NoteOn ch3 "));
+    }
+
+    [Fact]
+    public void NaviLampSwitchedOffKeepsTheMelodyLampsDarkUntilSwitchedOnAgain()
+    {
+        OpenSong();
+        Do("frames 1");
+        Assert.True(Lit("A4"));
+
+        var lamps = Engine.FindAll<Image>(true).Where(i => i.name == "Lamp").ToArray();
+        Do("click NaviLampButton");
+        Assert.False(Lit("A4"));
+        for (int i = 0; i < 240; i++)
+        {
+            Do("frames 1");
+            Assert.DoesNotContain(lamps, l => l.enabled);
+        }
+
+        Do("click NaviLampButton");
+        for (int i = 0; i < 240 && !lamps.Any(l => l.enabled); i++) Do("frames 1");
+        Assert.Contains(lamps, l => l.enabled);
     }
 
     [Fact]

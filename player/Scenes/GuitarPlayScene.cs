@@ -31,6 +31,7 @@ public static partial class SceneCompositions
         }
 
         var items = ComposeItems(p);
+        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         var transpose = ComposeTranspose(p);
         var musicInfoPanel = ComposeMusicInfoPanel(p);
         var controller = ComposeController(p);

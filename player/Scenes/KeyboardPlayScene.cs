@@ -70,6 +70,7 @@ public static partial class SceneCompositions
         d.Listen(Compose.Event<GameEventWithString>("FileChordChange"), director.OnChordChanged);
         d.Listen(Compose.Event<GameEventWithInt>("PlayStatusChange"), director.OnPlayStatusChanged);
         d.Listen(Compose.Event("SoundFontLoad"), director.OnSoundFontLoaded);
+        palette.gameObject.Listen(Compose.Event<GameEventWithBool>("NaviLampEnable"), palette.OnNaviLampEnabled);
         ListenSystem(d, director.OnReturnTo, director.OnScreenshoted);
     }
 }

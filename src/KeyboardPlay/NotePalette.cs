@@ -283,6 +283,17 @@ namespace KeyboardPlay
         }
 
         /// <summary>
+        /// ナビランプの有効 / 無効が切り替わった（NaviLampEnableイベントから）。無効なら点灯中のランプを消す
+        /// </summary>
+        public void OnNaviLampEnabled(bool isEnable)
+        {
+            if (!isEnable)
+            {
+                ResetNaviLamps();
+            }
+        }
+
+        /// <summary>
         /// 範囲全てのインタラクティブを切り替え
         /// </summary>
         public void SetAllNotesInteractive(bool isInteractive)
@@ -365,7 +376,8 @@ namespace KeyboardPlay
                 // note-on saved.
                 _melodyObjectOrgColor = obj.GetComponent<Image>().color;
                 obj.GetComponent<Image>().color = new Color(0.0f, 1.0f, 0.0f, 0.4f);
-                obj.GetComponentsInChildren<Image>()[1].enabled = true;
+                // The lamp lights only while the items' navigation lamp switch is on.
+                obj.GetComponentsInChildren<Image>()[1].enabled = items.isNaviLampEnable;
             }
         }
 
