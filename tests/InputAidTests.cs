@@ -61,6 +61,42 @@ public class DwellSliderTests : GameTest
     }
 }
 
+/// <summary>Dwelling on the scenes' own buttons, from the title, as a pointer-only user presses them.</summary>
+public class SceneDwellTests : GameTest
+{
+    private static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    [Fact]
+    public void RestingOnAModeButtonAndThenASongOpensThemAndLeavingEarlyPressesNothing()
+    {
+        Start();
+        Do("frames 1", "enter KeyboardPlayButton/CircleSlider", "frames 60", "exit KeyboardPlayButton/CircleSlider", "frames 60");
+        Assert.Equal(0, LogCount("Audio play SE/PushDesitionButton29"));
+
+        Do("enter KeyboardPlayButton/CircleSlider", "frames 95", "frames 125");
+        Assert.Equal("MusicSelectScene", Scene);
+
+        Do("enter MusicItem1/CircleSlider", "frames 95", "frames 130");
+        Assert.Equal("KeyboardPlayScene", Scene);
+        Assert.Equal("02_little_waltz", Object.FindAnyObjectByType<KeyboardPlay.KeyboardPlayDirector>().datas.musicInfo.name);
+    }
+
+    [Fact]
+    public void WithTheSettingOffTheSlidersAreHiddenInTheTitleAndTheNextScene()
+    {
+        System.IO.File.WriteAllText(System.IO.Path.Combine(UserData, "Settings.es3"), "{\"IsDwellSliderActive\":false}");
+        Start();
+        Assert.StartsWith("enter: no active object", Do("frames 1", "enter KeyboardPlayButton/CircleSlider"));
+        Do("frames 95");
+        Assert.Equal("TitleScene", Scene);
+
+        Do("click KeyboardPlayButton", "frames 125");
+        Assert.StartsWith("enter: no active object", Do("enter MusicItem1/CircleSlider"));
+        Do("frames 95");
+        Assert.Equal("MusicSelectScene", Scene);
+    }
+}
+
 /// <summary>Name entry in its demo: default and taken names, refusals with a message, a free name handed on.</summary>
 public class NameEntryTests : GameTest
 {

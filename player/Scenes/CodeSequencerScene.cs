@@ -374,6 +374,7 @@ public static partial class SceneCompositions
         var item = Compose.Button("DataItemTemplate", content.transform, 0, 280, 860, 80);
         Compose.Text("NameText", item.transform, "", 20, 0, 760, 70);
         Compose.Image("SelectedMark", item.transform, -400, 0, 40, 40);
+        Compose.DwellSlider(item);
         item.gameObject.SetActive(false);
         var recycler = content.AddComponent<DataListRecyclerView>();
         var dataListPanel = root.AddComponent<DataListPanel>();

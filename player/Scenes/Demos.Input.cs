@@ -17,7 +17,8 @@ public static partial class SceneCompositions
         var canvas = Compose.Canvas("Canvas");
         var director = new GameObject("DemoDirector").AddComponent<BarSlider.DemoDirector>();
 
-        var button = Compose.Button("DwellButton", canvas.transform, director.OnButtonClicked, 0, 0, 400, 160, "Dwell");
+        var button = Compose.Button("DwellButton", canvas.transform, 0, 0, 400, 160, "Dwell");
+        button.onClick.AddListener(() => director.OnButtonClicked(button));
         // The slider object lies over the button, so pointing at the button points at it.
         var slider = Compose.UI("BarSlider", button.transform, 0, 0, 400, 160);
         slider.AddComponent<Image>().color = Color.clear;
@@ -38,14 +39,8 @@ public static partial class SceneCompositions
         var canvas = Compose.Canvas("Canvas");
         var director = new GameObject("DemoDirector").AddComponent<CircleSlider.DemoDirector>();
 
-        var button = Compose.Button("DwellButton", canvas.transform, director.OnButtonClicked, 0, 0, 240, 240, "Dwell");
-        var slider = Compose.UI("CircleSlider", button.transform, 0, 0, 240, 240);
-        var fill = Compose.Image("Fill", slider.transform, 0, 0, 200, 200);
-        fill.type = Image.Type.Filled;
-        fill.fillMethod = Image.FillMethod.Radial360;
-        fill.fillAmount = 0f;
-        fill.raycastTarget = false;
-        slider.AddComponent<CircleSlider.CircleSlider>().Set("fillImage", fill);
+        // The button's slider is the one every pressed button of the scenes carries.
+        Compose.Button("DwellButton", canvas.transform, director.OnButtonClicked, 0, 0, 240, 240, "Dwell");
     }
 
     /// <summary>

@@ -36,6 +36,7 @@ public static partial class SceneCompositions
         var template = Compose.Button("MusicItemTemplate", list.transform, 0, 300, 1100, 140);
         Compose.Text("TitleText", template.transform, "", 0, 25, 1050, 70);
         Compose.Text("CopyrightText", template.transform, "", 0, -40, 1050, 50);
+        Compose.DwellSlider(template);
         template.gameObject.SetActive(false);
 
         // The banner of the music playing, placed hidden; InOut shows it.

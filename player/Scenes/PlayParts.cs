@@ -200,6 +200,7 @@ public static partial class SceneCompositions
         var item = Compose.Button("PlayListItemTemplate", content.transform, 0, 240, 1000, 100);
         Compose.Text("TitleText", item.transform, "", 0, 0, 900, 80);
         Compose.Image("SelectedMark", item.transform, -470, 0, 40, 40);
+        Compose.DwellSlider(item);
         item.gameObject.SetActive(false);
         var recycler = content.AddComponent<PlayListRecyclerView>();
         var playListPanel = root.AddComponent<PlayListPanel>();

@@ -81,6 +81,7 @@ public static partial class SceneCompositions
         var template = Compose.Button("PatternItem", content.transform, 0, 350, 700, 100);
         Compose.Text("NameText", template.transform, "", 0, 0, 600, 100);
         Compose.Image("Checkmark", template.transform, -310, 0, 60, 60);
+        Compose.DwellSlider(template);
         template.gameObject.SetActive(false);
         Compose.Button("CloseButton", list.transform, patternListPanel.OnButtonClicked, 0, -380, 300, 100, "×");
         list.SetActive(false);
