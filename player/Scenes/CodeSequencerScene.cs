@@ -43,7 +43,6 @@ public static partial class SceneCompositions
         var midiMixerPanel = ComposeMidiMixerPanel(p.canvas);
         ((RectTransform)midiMixerPanel.transform).anchoredPosition = new Vector2(-480, 0);
         var items = ComposeItems(p, null, midiMixerPanel);
-        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         var transpose = ComposeTranspose(p);
         var controller = ComposeController(p);
         var patchButtons = ComposePatchButtons(p);

@@ -31,7 +31,6 @@ public static partial class SceneCompositions
         }
 
         var items = ComposeItems(p);
-        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         var transpose = ComposeTranspose(p);
         var musicInfoPanel = ComposeMusicInfoPanel(p);
         var controller = ComposeController(p);

@@ -42,7 +42,7 @@ public static partial class SceneCompositions
         // The MIDI mixer shows beside the items; Items parks it off screen to the left at start.
         var midiMixerPanel = ComposeMidiMixerPanel(p.canvas);
         ((RectTransform)midiMixerPanel.transform).anchoredPosition = new Vector2(-480, 0);
-        var items = ComposeItems(p, keyboard, midiMixerPanel);
+        var items = ComposeItems(p, keyboard, midiMixerPanel, withNaviLamp: true);
         var transpose = ComposeTranspose(p);
         var musicInfoPanel = ComposeMusicInfoPanel(p);
         var controller = ComposeController(p);

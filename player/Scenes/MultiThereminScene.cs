@@ -76,7 +76,6 @@ public static partial class SceneCompositions
         var modeButton = Compose.Button("ModeButton", p.canvas, director.OnButtonClicked, 760, 40, 200, 80);
 
         var items = ComposeItems(p);
-        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         var transpose = ComposeTranspose(p);
         var playList = ComposePlayList(p.canvas);
 

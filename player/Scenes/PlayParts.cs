@@ -76,9 +76,10 @@ public static partial class SceneCompositions
 
     /// <summary>
     /// The item buttons (melody, navi lamp, sustain, click-only, MIDI mixer, keyboard, panic), each
-    /// wired to Items.OnButtonClicked; events NaviLampEnable and ClickOnlyPlayable.
+    /// wired to Items.OnButtonClicked; events NaviLampEnable and ClickOnlyPlayable. The navi lamp
+    /// button shows only in a scene with lamps (withNaviLamp); Items still sets its image elsewhere.
     /// </summary>
-    private static Items ComposeItems(PlayParts p, KeyboardPlay.Keyboard keyboard = null, GameObject midiMixerMainPanel = null)
+    private static Items ComposeItems(PlayParts p, KeyboardPlay.Keyboard keyboard = null, GameObject midiMixerMainPanel = null, bool withNaviLamp = false)
     {
         var panel = Compose.UI("Items", p.canvas, -860, 0, 120, 900);
         panel.AddComponent<CanvasGroup>();
@@ -89,6 +90,7 @@ public static partial class SceneCompositions
             if (names[i] == "MidiMixerButton" && midiMixerMainPanel == null) continue;
             if (names[i] == "KeyboardButton" && keyboard == null) continue;
             var b = Compose.Button(names[i], panel.transform, items.OnButtonClicked, 0, 390 - i * 120, 100, 100);
+            if (names[i] == "NaviLampButton") b.gameObject.SetActive(withNaviLamp);
             if (names[i] != "PanicButton")
                 items.Set(char.ToLower(names[i][0]) + names[i].Substring(1), b).Set(char.ToLower(names[i][0]) + names[i].Substring(1) + "Images", SpritePair(names[i]));
         }

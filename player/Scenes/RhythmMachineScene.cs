@@ -60,7 +60,6 @@ public static partial class SceneCompositions
         // those two stay hidden; sustain, click-only and panic act on the pads.
         var items = ComposeItems(p);
         items.transform.Find("MelodyButton").gameObject.SetActive(false);
-        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         // Only the tempo is changed here: the key panel stays hidden.
         var transpose = ComposeTranspose(p);
         ((GameObject)transpose.Get("keyPanel")).SetActive(false);

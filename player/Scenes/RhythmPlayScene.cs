@@ -15,7 +15,6 @@ public static partial class SceneCompositions
         var director = new GameObject("RhythmPlayDirector").AddComponent<RhythmPlayDirector>();
 
         var items = ComposeItems(p);
-        items.transform.Find("NaviLampButton").gameObject.SetActive(false);
         var transpose = ComposeTranspose(p);
         ((GameObject)transpose.Get("keyPanel")).SetActive(false);
         var musicInfoPanel = ComposeMusicInfoPanel(p);
