@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text.Json;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -136,6 +137,12 @@ public class AppInfoTests : GameTest
             Assert.Equal(1, LogCount("オフライン: インターネットに接続されていません"));
             Assert.Equal(0, LogCount("オンライン"));
             Assert.Empty(server.Records);
+
+            // Init asked before the module's own Start (as from another component's OnEnable).
+            var copy = UnityEngine.Object.Instantiate(Find<AppInfoManager.AppInfoManager>().gameObject).GetComponent<AppInfoManager.AppInfoManager>();
+            copy.Init();
+            Do("frames 2");
+            Assert.True(((TextMeshProUGUI)copy.Get("offlineNoticeText")).gameObject.activeInHierarchy);
         }
         finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
     }
@@ -157,5 +164,7 @@ public class AppInfoTests : GameTest
         Assert.Equal("Program", fields["app_name"]);
         Assert.Equal("1.4", fields["app_version"]);
         Assert.Equal("20260917134759", fields["build_no"]);
+        // Sent also where the variable is missing (here, off Windows), as an empty field.
+        Assert.Equal(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") ?? "", fields["cpu_architecture"]);
     }
 }

@@ -139,6 +139,19 @@ public class GazeTests : GameTest
     }
 
     [Fact]
+    public void HeatDrawnAfterTheLastHeatFadedShowsAgain()
+    {
+        Start();
+        Do("frames 1", "click OptionButton", "toggle HeatmapToggle on", "mouse 480 270", "mouse -100 -100", "frames 700");
+        Assert.Equal(1, LogCount("Heatmap completely faded out!"));
+        Assert.False(Obj("GazeCanvas/HeatmapImage").activeSelf);
+
+        Do("mouse 480 270", "frames 1");
+        Assert.True(Obj("GazeCanvas/HeatmapImage").activeSelf);
+        Assert.True(HeatAlpha(64, 64) > 0f);
+    }
+
+    [Fact]
     public void ParticlesFollowThePointerAndTheirToggleIsSaved()
     {
         Start();

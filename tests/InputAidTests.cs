@@ -185,6 +185,18 @@ public class Cursor3DTests : GameTest
         Assert.False(obj.activeSelf);
         Assert.False(image.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void DrawerDisabledAndEnabledAgain_StillShowsThePlaySceneCursor()
+    {
+        Start();
+        var drawer = Find<Cursor3D.Cursor3D_Drawer>();
+        drawer.enabled = false;
+        drawer.enabled = true;
+        Do("frames 1", "click KeyboardPlayButton", "frames 130", "click MusicItem0", "frames 130");
+        Assert.True(Find<GameObject>("eighth_note").activeSelf);
+        Assert.True(Find<RawImage>("Cursor3D_Image").gameObject.activeSelf);
+    }
 }
 
 /// <summary>The MIDI mixer panel of the keyboard scene.</summary>

@@ -249,6 +249,12 @@ public class SystemDialogTests : GameTest
         Assert.All(line.points, p => Assert.Equal(new Vector2(-760, -240), p));
         Assert.Equal(0, line.PopulateMesh().currentVertCount);
 
+        // With the help page open time is paused, and points older than 2 s still drop.
+        Do("key shift H", "frames 365");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(line.points.Count <= 121, $"{line.points.Count} points");
+        Do("key shift H", "frames 65");
+
         Do("key shift L");
         Assert.False(line.gameObject.activeInHierarchy);
         Assert.Equal(1, LogCount("Audio play SE/Cancel8"));

@@ -60,7 +60,7 @@ namespace AppInfoManager
         private float _arrowInitPositionY;
         private AudioSource _audioSource;
 
-        void Start()
+        void Awake()
         {
             offlineNoticeText.gameObject.SetActive(false);
         }
@@ -267,7 +267,7 @@ namespace AppInfoManager
             dic.Add("computer_name", Environment.MachineName);  // コンピューター名を追加
             dic.Add("os", SystemInfo.operatingSystem);                 // OS情報を追加
             dic.Add("cpu", SystemInfo.processorType);                  // CPU情報を追加
-            dic.Add("cpu_architecture", Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"));      // CPU アーキテクチャ（x86, x64 など）
+            dic.Add("cpu_architecture", Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") ?? "");      // CPU アーキテクチャ（x86, x64 など）
             dic.Add("gpu", SystemInfo.graphicsDeviceName);             // GPU 名を取得
             dic.Add("gpu_api", SystemInfo.graphicsDeviceType.ToString());  // 使用している API（DirectX, OpenGL など）
             dic.Add("memory", $"{SystemInfo.systemMemorySize}MB");     // システムメモリ（総量）

@@ -130,6 +130,7 @@ namespace AudioManager
                     break;
                 case 1:
                     audioMixer.SetFloat("BGMVolume", -80f);
+                    audioMixer.SetFloat("SEVolume", _volumes["SE"]);
 
                     if (_mode == Mode.In)
                     {

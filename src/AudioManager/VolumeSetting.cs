@@ -64,7 +64,8 @@ namespace AudioManager
             }
 
             // The listener is added before the value is set, so the loaded level reaches the mixer
-            // and AudioSwitch. If the value equals the slider's current value, no event fires.
+            // and AudioSwitch; the mixer drops a value set in Awake, so AudioSwitch's Start sets it
+            // again. If the value equals the slider's current value, no event fires.
             volumeSlider.onValueChanged.AddListener(OnSliderValueChanged);
             volumeSlider.value = currentValue;
 

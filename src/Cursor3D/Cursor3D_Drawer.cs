@@ -97,8 +97,6 @@ namespace Cursor3D
                 _cursor3D_Obj.SetActive(false);
                 _cursor3D_Obj = null;
             }
-            _objDic.Clear();
-            _objDic = null;
         }
 
         private void Start()
@@ -288,6 +286,8 @@ namespace Cursor3D
                 Destroy(runtimeRT);
                 runtimeRT = null;
             }
+            _objDic.Clear();
+            _objDic = null;
         }
     }
 }

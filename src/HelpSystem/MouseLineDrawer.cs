@@ -39,12 +39,11 @@ namespace HelpSystem {
 
             // 現在の時間と座標をセットで記録
             _points.Add(localPoint);
-            // Time.time is scaled, so while timeScale is 0 no point ages out and the list keeps
-            // growing.
-            _pointTimes.Add(Time.time);
+            // Unscaled time, so points still age out while timeScale is 0 (the help page is open).
+            _pointTimes.Add(Time.unscaledTime);
 
             // 古い点を削除
-            float t = Time.time;
+            float t = Time.unscaledTime;
             // Times are appended in increasing order, so expired points are always at the front.
             while (_pointTimes.Count > 0 && t - _pointTimes[0] > trailDuration) {
                 _points.RemoveAt(0);

@@ -163,6 +163,7 @@ namespace TobiiGazePointer
         private void DrawHeat(int centerX, int centerY, float size)
         {
             _hasDrawnHeat = true; // ヒートを描く
+            heatmapImage.gameObject.SetActive(true);
 
             // The bounding square is clamped to the texture. (int) truncates the radius, so size
             // 5.7 scans 5 pixels each way.
@@ -273,7 +274,7 @@ namespace TobiiGazePointer
             }
 
             _heatmapTexture.Apply();
-            // OnIsHeatmapValueChanged activates the image again.
+            // DrawHeat and OnIsHeatmapValueChanged activate the image again.
             heatmapImage.gameObject.SetActive(false);
             _hasDrawnHeat = false;
             _stopFlag = false;

@@ -11,11 +11,11 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    /// <summary>Form fields sent url-encoded, as a POST body.</summary>
+    /// <summary>Form fields sent url-encoded, as a POST body; a null value throws, as in Unity.</summary>
     public class WWWForm
     {
         internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+        public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? throw new ArgumentNullException(nameof(value))));
     }
 
     /// <summary>Public fields filled from JSON by name (System.Text.Json with fields included).</summary>
