@@ -42,7 +42,7 @@ namespace AudioManager
             { "SE", default }
         };
 
-        private void Awake()
+        private void OnEnable()
         {
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
         }
@@ -195,8 +195,7 @@ namespace AudioManager
 
         private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
         {
-            // The handler can still be registered after this object is destroyed. Unity's null
-            // check catches that case.
+            // OnDisable removes the handler, also on destroy; Unity's null check is kept as a guard.
             if (!this) return;
 
             if (switchButtonHideScenes.Contains(scene.name))

@@ -32,7 +32,7 @@ namespace AudioManager
         private bool isLock;
         private float initPositionX;
 
-        private void Awake()
+        private void OnEnable()
         {
             SceneManager.sceneLoaded += OnSceneLoaded;
         }

@@ -54,7 +54,7 @@ namespace ExitSystem {
         }
 
         private void OpenDialog() {
-            if (!_isLock) {
+            if (!_isLock && !mainPanel.activeSelf) {
                 // The lock ignores input for the one-second fade; Execute sets it too, so once
                 // quitting starts, further input is dropped.
                 _isLock = true;

@@ -27,10 +27,10 @@ namespace HelpSystem {
 
 
         /// <summary>
-        /// Subscribed in Awake but removed in OnDisable, so after a disable and re-enable the start
-        /// button no longer follows scene loads.
+        /// Subscribed while enabled and removed in OnDisable, so after a disable and re-enable the
+        /// start button still follows scene loads.
         /// </summary>
-        private void Awake() {
+        private void OnEnable() {
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
@@ -164,9 +164,10 @@ namespace HelpSystem {
         private void OnDisable() {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             _isLock = false;
-            // Kills every DOTween tween, not just this dialog's; the completion callbacks of
-            // killed fades do not run, so _isOpend and the sort order keep their current values.
-            DOTween.KillAll();
+            // Kills this dialog's fades only; the completion callbacks of killed fades do not run,
+            // so _isOpend and the sort order keep their current values.
+            DOTween.Kill(coverPanel.GetComponent<CanvasGroup>());
+            DOTween.Kill(mainPanel.GetComponent<CanvasGroup>());
         }
     }
 }

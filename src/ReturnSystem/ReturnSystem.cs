@@ -34,10 +34,10 @@ namespace ReturnSystem
         // ======================================
         // Unity event functions.
         // ======================================
-        private void Awake()
+        private void OnEnable()
         {
-            // This is registered in Awake so it also runs for scenes loaded later. OnSceneLoaded
-            // checks the object still exists because the handler can outlive it.
+            // This is registered while enabled so it also runs for scenes loaded later; OnDisable
+            // removes it again, also when the object is destroyed.
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
@@ -86,13 +86,14 @@ namespace ReturnSystem
 
         private void OnDisable()
         {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
             // 念のためロック解除
             _isLock = false;
         }
 
         public void OpenDialog()
         {
-            if (!_isLock)
+            if (!_isLock && !mainPanel.activeSelf)
             {
                 _isLock = true;
                 // DOTween uses scaled time by default, so the time scale is reset to 1 first. If

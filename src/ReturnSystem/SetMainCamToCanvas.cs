@@ -21,5 +21,10 @@ namespace ReturnSystem
                 GetComponent<Canvas>().worldCamera = Camera.main;
             }
         }
+
+        private void OnDestroy()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+        }
     }
 }

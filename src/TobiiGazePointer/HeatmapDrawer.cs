@@ -48,9 +48,13 @@ namespace TobiiGazePointer
 
         private void Awake()
         {
-            // The handler checks `this` because it may be called after this component has been
-            // destroyed.
+            // OnDestroy removes the handler again.
             SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private void OnDestroy()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
         }
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -17,5 +17,10 @@ namespace TobiiGazePointer
             if (this && GetComponent<Canvas>() != null && Camera.main != null)
                 GetComponent<Canvas>().worldCamera = Camera.main;
         }
+
+        private void OnDestroy()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+        }
     }
 }
