@@ -88,10 +88,10 @@ public class MidiExternalManagerBack : MonoBehaviour
 
             if (noteNumbers.Count == 0) return 0;
 
-            // The right side is integer arithmetic, truncated before it becomes a float. Notes
+            // The octaves are floored, so the shift is the nearest whole octave either way. Notes
             // 60..72 with baseKey 60 give (66-60+6)/12 = 1, which returns 12, while 60..67 gives
-            // 9/12 = 0.
-            float center = ((noteNumbers.Max() + noteNumbers.Min()) / 2 - baseKey + 6) / 12;
+            // 9/12, floored to 0, and a centre 9 below baseKey gives -3/12, floored to -1.
+            float center = (float)System.Math.Floor(((noteNumbers.Max() + noteNumbers.Min()) / 2 - baseKey + 6) / 12.0);
             // The magnitude is rounded and the sign is restored separately, so results are whole
             // octaves (multiples of 12).
             var result = (int)(12 * System.Math.Round(System.Math.Abs(center), System.MidpointRounding.AwayFromZero));
@@ -181,12 +181,14 @@ public class MidiExternalManagerBack : MonoBehaviour
 
     /// <summary>
     /// A chord is matched only when its meta text and a chord-channel NoteOn are in the same batch
-    /// with an equal Tick. If several metas share a tick, the last one wins.
+    /// with an equal Tick. If several metas share a tick, the last one wins. A chord struck as
+    /// several notes on one tick is raised once.
     /// </summary>
     private void OnChordMidiEvents(List<MPTKEvent> midiEvents)
     {
         //メタの内容をtickごとに辞書に入れておく
         var chordAtTick = new Dictionary<long, string>();
+        var raisedTicks = new HashSet<long>();
         foreach (var evt in midiEvents)
             if (evt.Command == MPTKCommand.MetaEvent && AllowedMeta.Contains(evt.Meta))
             {
@@ -199,6 +201,7 @@ public class MidiExternalManagerBack : MonoBehaviour
             if (evt.Command == MPTKCommand.NoteOn && evt.Velocity > 0 && evt.Channel == chordChannel)
                 if (chordAtTick.TryGetValue(evt.Tick, out var chordText))
                 {
+                    if (!raisedTicks.Add(evt.Tick)) continue;
                     externalChordChange.Raise(chordText);
                     Debug.Log($"Chord -> {chordText} (tick={evt.Tick})");
                 }

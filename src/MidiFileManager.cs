@@ -467,9 +467,9 @@ public class MidiFileManager : MonoBehaviour
 
     /// <summary>
     /// Two passes. First, each non-empty trimmed text, marker, cue or lyric meta becomes a chord
-    /// name for its tick, and a later text at the same tick replaces an earlier one. Second, a
-    /// trigger is added only where a sounding note-on on chordChannel shares that tick. Text with
-    /// no chord note at its tick is ignored.
+    /// name for its tick, and a later text at the same tick replaces an earlier one. Second, one
+    /// trigger is added for each tick where a sounding note-on on chordChannel shares it, however
+    /// many notes the chord has. Text with no chord note at its tick is ignored.
     /// </summary>
     private List<ChordTrigger> BuildChordTriggers(List<MPTKEvent> midiEvents)
     {
@@ -495,7 +495,7 @@ public class MidiFileManager : MonoBehaviour
             if (mptkEvent.Command == MPTKCommand.NoteOn &&
                 mptkEvent.Velocity > 0 &&
                 mptkEvent.Channel == chordChannel &&
-                triggerByTick.TryGetValue(mptkEvent.Tick, out string chord))
+                triggerByTick.Remove(mptkEvent.Tick, out string chord))
             {
                 result.Add(new ChordTrigger
                 {
@@ -679,11 +679,11 @@ public class MidiFileManager : MonoBehaviour
         int lowKey = melodyKeyList.Min();
         int higKey = melodyKeyList.Max();
 
-        // All operands are integers, so the division truncates toward zero before the float is
-        // stored, and temp is always a whole number. For example, a melody from 60 to 72 gives
-        // centre 66, and with baseKey 60 that is (66 - 60 + 6) / 12 = 1, a shift of +12. A centre
-        // of 40 gives -14 / 12 = -1, a shift of -12.
-        float temp = ((int)((higKey + lowKey) * 0.5) - baseKey + 6) / 12;
+        // The division is floored, so temp is always a whole number, the nearest octave either
+        // way. For example, a melody from 60 to 72 gives centre 66, and with baseKey 60 that is
+        // (66 - 60 + 6) / 12 = 1, a shift of +12. A centre of 40 gives -14 / 12, floored to -2,
+        // a shift of -24.
+        float temp = (float)Math.Floor(((int)((higKey + lowKey) * 0.5) - baseKey + 6) / 12.0);
         int shifttemp = (int)(12 * Math.Round(Math.Abs(temp), MidpointRounding.AwayFromZero));
 
         if (temp < 0) shifttemp *= -1;

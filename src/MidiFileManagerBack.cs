@@ -244,8 +244,12 @@ public class MidiFileManagerBack : MonoBehaviour
                     continue;
                 }
 
-                // Each chord-channel NoteOn at a tick with text adds its own entry, so two notes
-                // struck on one tick add and raise the chord twice.
+                // A chord struck as several notes on one tick adds one entry, so it is raised once.
+                if (chordTriggers.Exists(trigger => trigger.tick == midiEvent.Tick))
+                {
+                    continue;
+                }
+
                 if (metaChordMap.TryGetValue(midiEvent.Tick, out string chord))
                 {
                     chordTriggers.Add(new ChordTrigger
@@ -337,9 +341,9 @@ public class MidiFileManagerBack : MonoBehaviour
                 }
 
                 var medianNoteNo = (ValueList.Max() + ValueList.Min()) * 0.5;
-                // Both operands are int, so the division truncates toward zero before the float
-                // conversion.
-                float diffValue = ((int)medianNoteNo - baseKey + 6) / 12;
+                // Floored, not truncated toward zero, so a midpoint below baseKey shifts down as
+                // far as one above shifts up.
+                float diffValue = (float)Math.Floor(((int)medianNoteNo - baseKey + 6) / 12.0);
                 int diffFromCenter = (int)(12 * Math.Round(Math.Abs(diffValue), MidpointRounding.AwayFromZero));
 
                 if (diffValue < 0)
@@ -480,9 +484,10 @@ public class MidiFileManagerBack : MonoBehaviour
         public void SetChordChannel(int chordCh)
         {
             chordChannel = chordCh;
-            // The table depends on chordChannel, so it is rebuilt, which also resets the index to
-            // 0 even mid-song.
+            // The table depends on chordChannel, so it is rebuilt; the index then moves to the
+            // first trigger at or after the current tick, so chords already passed are not raised.
             BuildChordTriggerTable();
+            nextChordTriggerIndex = FindNextChordIndex(midiFilePlayer.MPTK_TickCurrent);
         }
 
         public double GetTempo()

@@ -187,9 +187,21 @@ public class MidiTests : GameTest
 
         manager.LoadMidiFile(1);
         Assert.Equal(new[] { "G", "Em", "C", "D7", "Em7", "Am", "D7sus4", "C#dim" }, manager.GetDistinctChords(1));
-        // Melody 57..67 (centre 62): level with 60, an octave down from 84.
+        // Melody 57..67 (centre 62): level with 60, the nearest octave to 84 is two down.
         Assert.Equal(0, manager.GetDiffFromCenter(0, 60));
-        Assert.Equal(-12, manager.GetDiffFromCenter(0, 84));
+        Assert.Equal(-24, manager.GetDiffFromCenter(0, 84));
+    }
+
+    [Fact]
+    public void AChordStruckAsSeveralNotesIsRaisedOnce()
+    {
+        // The sunny song's channel 4 strikes each named chord as four notes on its tick.
+        var manager = Open();
+        manager.SetChordChannel(4);
+        manager.LoadMidiFile(0);
+        manager.Play();
+        Do("frames 300");
+        Assert.Equal(SunnyChords.Take(3), chords.Select(c => c.chord));
     }
 
     [Fact]
@@ -304,6 +316,8 @@ public class MidiTests : GameTest
         back.SetMelodyChannel(2);
         back.LoadMidiFile(2);
         Assert.Equal(12, back.GetDiffFromCenter(2, 60));
+        // Melody 65..77 (centre 71), 9 below 80: an octave down.
+        Assert.Equal(-12, back.GetDiffFromCenter(2, 80));
         Assert.Equal(new[] { "F", "Dm", "Gm7", "C7", "F6", "A#m6", "Csus4" }, back.GetDistinctChords(15));
         back.Play();
         // Two bars at 100 BPM (13.33 ticks a frame): the chord of bar 3 comes 0.12 s (96 ticks) early.
@@ -316,6 +330,13 @@ public class MidiTests : GameTest
 
         back.Stop();
         Assert.False(back.GetIsPlaying());
+
+        // Channel 3 strikes each chord as four notes: each is raised once.
+        chords.Clear();
+        back.SetChordChannel(3);
+        back.Play();
+        Do("frames 300");
+        Assert.Equal(new[] { "F", "Dm", "Gm7" }, chords.Select(c => c.chord));
     }
 
     /// <summary>The older external manager (nothing in the program uses it): a file by path, its notes and chords at their tick.</summary>
@@ -345,6 +366,7 @@ public class MidiTests : GameTest
         back.SetChordChannel(15);
         back.LoadMidi(Path.Combine(Application.streamingAssetsPath, "Midis", "03_evening_bell.mid"));
         Assert.Equal(12, back.GetDiffFromCenter(2, 60));
+        Assert.Equal(-12, back.GetDiffFromCenter(2, 80));
         back.Play();
         Do("frames 160");
         Assert.Contains("🎵 再生開始: file://" + Path.Combine(Application.streamingAssetsPath, "Midis", "03_evening_bell.mid"), Log);
@@ -355,5 +377,11 @@ public class MidiTests : GameTest
         Assert.InRange(chords[1].tick, 1920, 1934);
         Assert.Equal(0, LogCount("MIDI NoteOn ch15 "));
         Assert.True(LogCount("MIDI NoteOn ch2 ") > 0);
+
+        // Channel 3 strikes each chord as four notes: the next, Gm7, is raised once.
+        int count = chords.Count;
+        back.SetChordChannel(3);
+        Do("frames 160");
+        Assert.Equal(new[] { "Gm7" }, chords.Skip(count).Select(c => c.chord));
     }
 }
