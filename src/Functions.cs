@@ -60,9 +60,8 @@ public static class Functions {
     /// <returns>リスト中の1つのターゲットが含まれているリストのインデックス</returns>
     public static int SearchIndexInList2D(List<List<GameObject>> list2d, GameObject target)
     {
-        // Starting at 0 means a target found in no inner list gives the same result as one found
-        // in the first list.
-        var num = 0;
+        // Starting at -1 means a target found in no inner list gives -1, not the first list's 0.
+        var num = -1;
 
         for (var i = 0; i < list2d.Count; i++)
         {

@@ -173,11 +173,11 @@ public class ScaleGenerator
         {
             addList.Add("no5");
         }
-        if (hasTritone && !hasP5 && !hasHighAug)
+        if (hasTritone && !hasP5 && !hasHighAug && spell != "dim")
         {
             addList.Add("b5");
         }
-        if (hasHighAug && !hasP5 && !hasTritone)
+        if (hasHighAug && !hasP5 && !hasTritone && spell != "aug")
         {
             addList.Add("#5");
         }
@@ -194,7 +194,7 @@ public class ScaleGenerator
             addList.Add("9");
         }
         // 短3度９度
-        if (relative.Contains(3) && spell != "m")
+        if (relative.Contains(3) && spell != "m" && spell != "dim")
         {
             addList.Add("#9");
         }

@@ -20,7 +20,7 @@ using Xunit;
 /// </summary>
 public class ChordSequencerDataTests : GameTest
 {
-    private static readonly string[] CMajor = { "C", "Dm", "Em", "F", "G", "Am", "Bdim(b5,#9)" };
+    private static readonly string[] CMajor = { "C", "Dm", "Em", "F", "G", "Am", "Bdim" };
     private const string SaveFile = "SaveData/ChordSequencer.es3";
 
     /// <summary>Opens the sequencer and runs until the sound font has loaded and the C major buttons are there.</summary>

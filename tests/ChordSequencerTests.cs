@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 public class ChordSequencerTests : GameTest
 {
-    private static readonly string[] CMajor = { "C", "Dm", "Em", "F", "G", "Am", "Bdim(b5,#9)" };
+    private static readonly string[] CMajor = { "C", "Dm", "Em", "F", "G", "Am", "Bdim" };
 
     private static string Scene => SceneManager.GetActiveScene().name;
 
@@ -89,7 +89,7 @@ public class ChordSequencerTests : GameTest
 
         // C natural minor.
         Do("click ScaleCreateButton", "click ScaleDeleteConfirmOverlay/YesButton", "frames 2");
-        Assert.Equal(new[] { "Cm", "Ddim(b5,#9)", "D#", "Fm", "Gm", "G#", "A#" }, Chords());
+        Assert.Equal(new[] { "Cm", "Ddim", "D#", "Fm", "Gm", "G#", "A#" }, Chords());
         Assert.Equal(new[] { 63, 67, 70 }, Button("D#").notes);
     }
 
@@ -183,12 +183,12 @@ public class ChordSequencerTests : GameTest
         Open();
         Do("click KeyUpButton");
         Assert.Equal("C#4", Text("KeyValueText"));
-        Assert.Equal(new[] { "C#", "D#m", "Fm", "F#", "G#", "A#m", "Cdim(b5,#9)" }, Chords());
+        Assert.Equal(new[] { "C#", "D#m", "Fm", "F#", "G#", "A#m", "Cdim" }, Chords());
         Assert.Equal(new[] { 70, 73, 77 }, Buttons()[5].notes);
 
         Do("click KeyDownButton", "click KeyDownButton");
         Assert.Equal("B3", Text("KeyValueText"));
-        Assert.Equal(new[] { "B", "C#m", "D#m", "E", "F#", "G#m", "A#dim(b5,#9)" }, Chords());
+        Assert.Equal(new[] { "B", "C#m", "D#m", "E", "F#", "G#m", "A#dim" }, Chords());
         Assert.Equal(new[] { 59, 63, 66 }, Buttons()[0].notes);
     }
 
@@ -199,10 +199,10 @@ public class ChordSequencerTests : GameTest
         Do("click KeyUpButton");
         OpenCreatePanel();
         Do("click ScaleCreateButton", "click ScaleDeleteConfirmOverlay/YesButton", "click CreatePanel/CloseButton", "frames 40");
-        Assert.Equal(new[] { "C#", "D#m", "Fm", "F#", "G#", "A#m", "Cdim(b5,#9)" }, Chords());
+        Assert.Equal(new[] { "C#", "D#m", "Fm", "F#", "G#", "A#m", "Cdim" }, Chords());
 
         Do("click KeyUpButton");
-        Assert.Equal(new[] { "D", "Em", "F#m", "G", "A", "Bm", "C#dim(b5,#9)" }, Chords());
+        Assert.Equal(new[] { "D", "Em", "F#m", "G", "A", "Bm", "C#dim" }, Chords());
     }
 
     [Fact]

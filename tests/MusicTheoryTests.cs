@@ -14,6 +14,10 @@ public class MusicTheoryTests : GameTest
         Assert.Equal(new[] { 69, 72, 76 }, chords[5].notes);
         Assert.Equal("Am", chords[5].chordName);
         Assert.Equal(new[] { 60, 64, 67 }, chords[0].notes);
+        // The chord's own minor third and fifth are no tensions.
+        Assert.Equal("Bdim", chords[6].chordName);
+        Assert.Equal("Bm7b5", new ScaleGenerator().Generate("C", 4, "Major", 4)[6].chordName);
+        Assert.Equal("Caug", new ScaleGenerator().Generate("C", 4, "WholeTone")[0].chordName);
     }
 
     [Fact]
@@ -77,5 +81,9 @@ public class MusicTheoryTests : GameTest
         Assert.Equal(-80f, Functions.ConvertVolume2dB(0f));
         Assert.Equal(0.5f, Functions.ConvertDB2Volume(-6.0206f), 3);
         Assert.Equal(1f, Functions.ConvertDB2Volume(12f));
+
+        GameObject a = new GameObject("A"), b = new GameObject("B");
+        Assert.Equal(1, Functions.SearchIndexInList2D(new List<List<GameObject>> { new List<GameObject> { a }, new List<GameObject> { b } }, b));
+        Assert.Equal(-1, Functions.SearchIndexInList2D(new List<List<GameObject>> { new List<GameObject> { a } }, b));
     }
 }
