@@ -79,9 +79,9 @@ public class SceneLoader : MonoBehaviour
         DwellSliderVisibility.IsActive = isActive;
 
         // Set visibility for currently active sliders
-        var circleSliders = Object.FindObjectsByType<CircleSlider.CircleSlider>(FindObjectsInactive.Include);
+        var circleSliders = Object.FindObjectsByType<CircleSlider.CircleSlider>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         // Inactive objects are included so sliders hidden by an earlier call can be shown again.
-        var barSliders = Object.FindObjectsByType<BarSlider.BarSlider>(FindObjectsInactive.Include);
+        var barSliders = Object.FindObjectsByType<BarSlider.BarSlider>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         
         foreach (var slider in circleSliders)
             slider.gameObject.SetActive(isActive);

@@ -28,6 +28,9 @@ public static class TextureExtensions
 
         // RenderTexture の状態を戻す
         RenderTexture.active = currentRT;
+        // Release frees the GPU memory and Destroy removes the RenderTexture object itself.
+        renderTexture.Release();
+        Object.Destroy(renderTexture);
 
         return texture2D;
     }
@@ -77,6 +80,8 @@ public static class TextureExtensions
 
         // RenderTexture の状態を戻す
         RenderTexture.active = currentRT;
+        renderTexture.Release();
+        Object.Destroy(renderTexture);
 
         return result;
     }
