@@ -14,7 +14,7 @@ public class InvertMesh : MonoBehaviour
 
         if (meshFilter != null)
         {
-            var newMesh = InvertMeshData(meshFilter.mesh);
+            var newMesh = InvertMeshData(meshFilter.sharedMesh);
             meshFilter.mesh = newMesh;
             if (meshCollider != null)
             {

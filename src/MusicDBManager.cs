@@ -183,8 +183,15 @@ public class MusicDBManager : MonoBehaviour
         this.SetDataSource(dataPath);
 
         this.Open();
-        MusicInfos musicInfos = this.SelectInfo();
-        this.Close();
+        MusicInfos musicInfos;
+        try
+        {
+            musicInfos = this.SelectInfo();
+        }
+        finally
+        {
+            this.Close();
+        }
 
         // Stored text holds a backslash followed by n where a line break belongs; for example, the
         // stored string "Song\nTitle" becomes two display lines. Only these five columns are

@@ -180,8 +180,15 @@ public class PatternDBManager : MonoBehaviour
         this.SetDataSource(dataPath);
 
         this.Open();
-        PatternInfos patternInfos = this.SelectInfo();
-        this.Close();
+        PatternInfos patternInfos;
+        try
+        {
+            patternInfos = this.SelectInfo();
+        }
+        finally
+        {
+            this.Close();
+        }
 
         // Turns a stored backslash followed by n into a real line break, in the display names
         // only.

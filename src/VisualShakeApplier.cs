@@ -38,6 +38,7 @@ public class VisualShakeApplier : MonoBehaviour
     {
         // Subtracts the current shake offset so it is not baked into the new base.
         _baseLocalPos = transform.localPosition - (_shaker != null ? _shaker.PositionOffsetLocal : Vector3.zero);
-        _baseLocalRot = transform.localRotation;
+        _baseLocalRot = (_shaker != null ? Quaternion.Inverse(Quaternion.Euler(_shaker.RotationOffsetEulerLocal)) : Quaternion.identity)
+            * transform.localRotation;
     }
 }
