@@ -143,6 +143,15 @@ public class ChordSequencerDataTests : GameTest
     }
 
     [Fact]
+    public void AnEditDialogMadeInactiveOpensWithItsNotesTheFirstTime()
+    {
+        Open();
+        Find<EditDialog>("EditDialog").gameObject.SetActive(false);
+        Do("click EditButton", "frames 30", "enter SeqBtn_C");
+        Assert.Equal(new[] { "G4  (67)", "E4  (64)", "C4  (60)" }, Notes());
+    }
+
+    [Fact]
     public void NotesAreDeletedDownToTheMinimumResetBringsThemBackAndClosingWithoutSavingKeepsTheButton()
     {
         Open();

@@ -74,11 +74,12 @@ public class ChordSequencerTests : GameTest
         Assert.Equal(CMajor, Chords());
         Assert.Equal(new[] { 69, 72, 76 }, Button("Am").notes);
         Assert.Equal("C4", Text("KeyValueText"));
-        // Laid out in a row from left to right across the area, lowest chord first.
+        // Laid out in a row from left to right across the area, lowest chord first, half a
+        // button (60 px) inside its edges.
         var xs = Buttons().Select(b => OnScreen(b).x).ToArray();
         Assert.Equal(xs.OrderBy(x => x), xs);
-        Assert.InRange(xs.First(), 280f, 400f);
-        Assert.InRange(xs.Last(), 1400f, 1520f);
+        Assert.InRange(xs.First(), 339f, 400f);
+        Assert.InRange(xs.Last(), 1400f, 1461f);
 
         // A scale asks first, as it replaces every button; no keeps them.
         OpenCreatePanel();
@@ -237,6 +238,23 @@ public class ChordSequencerTests : GameTest
         Do("click StopButton");
         Assert.Equal("", Text("ChordText"));
         Assert.DoesNotContain(During("frames 30"), l => l.StartsWith("MIDI NoteOn"));
+    }
+
+    [Fact]
+    public void ASongNotMarkedAsASampleShowsItsPlainTitleAndASlashChordGivesItsRootAndTypeButton()
+    {
+        ChangeStreamingDb("SampleMusicInfos.sqlite", "update info set is_sample = 0 where id = 1");
+        Open();
+        LoadSong(0, generateChords: false);
+        Assert.Equal("ひだまりステップ", Text("TitleText"));
+
+        // The song's Bm as Bm/A: its button is Bm, built in octave 4, the bass left out.
+        Object.FindAnyObjectByType<MidiPlayerTK.MidiFilePlayer>().MPTK_MidiEvents.First(e => e.Info == "Bm").Info = "Bm/A";
+        Find<Toggle>("ChordsGenerateToggle").isOn = true;
+        Find<ChordSequencerDirector>().OnChordGenerated(true);
+        Do("frames 1");
+        Assert.Equal(new[] { "D", "Bm", "G", "A7", "D6", "F#m7", "Em7", "A7sus4" }, Chords());
+        Assert.Equal(new[] { 71, 74, 78 }, Button("Bm").notes);
     }
 
     [Fact]

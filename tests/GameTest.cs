@@ -37,10 +37,21 @@ public abstract class GameTest : IDisposable
 
     protected int LogCount(string text) => Log.Count(l => l.Contains(text));
 
+    private readonly List<(string Path, byte[] Bytes)> _changedDbs = new List<(string, byte[])>();
+
+    /// <summary>Runs SQL on a database of StreamingAssets for this test only; the file is put back at the end.</summary>
+    protected void ChangeStreamingDb(string file, string sql)
+    {
+        var path = Path.Combine(Application.streamingAssetsPath, file);
+        _changedDbs.Add((path, File.ReadAllBytes(path)));
+        using (var db = new SQLite.SQLiteConnection(path)) db.Execute(sql);
+    }
+
     public virtual void Dispose()
     {
         Debug.Logged -= OnLogged;
         Engine.Reset();
+        foreach (var (path, bytes) in Enumerable.Reverse(_changedDbs)) File.WriteAllBytes(path, bytes);
         try { Directory.Delete(UserData, true); } catch (IOException) { }
     }
 }

@@ -69,6 +69,18 @@ public class GuitarRhythmTests : GameTest
     }
 
     [Fact]
+    public void AFlatChordPlaysFromItsRootAsItsSharpSpellingDoesAndASlashChordFromItsRoot()
+    {
+        OpenSong("GuitarPlayButton");
+        Do("click StopButton");
+        // String 1 is the root: Bb's A#3 (58), C/E's C3 (48).
+        Compose.Event<GameEventWithString>("FileChordChange").Raise("Bb");
+        Assert.Equal(new[] { "MIDI NoteOn ch15 note58 vel100" }, NoteOns(During("enter NoteLoap1", "exit NoteLoap1")));
+        Compose.Event<GameEventWithString>("FileChordChange").Raise("C/E");
+        Assert.Equal(new[] { "MIDI NoteOn ch15 note48 vel100" }, NoteOns(During("enter NoteLoap1", "exit NoteLoap1")));
+    }
+
+    [Fact]
     public void ClickOnlyGuitarStringsPlayOnPressNotOnEnter()
     {
         OpenSong("GuitarPlayButton");

@@ -115,6 +115,18 @@ public class KeyboardTests : GameTest
     }
 
     [Fact]
+    public void AFlatChordMakesItsSharpSpelledKeysPlayableAndASlashChordItsOwnKeys()
+    {
+        // Song 1 is in D major, without A# or C; Bb brings A#, C/E brings C.
+        OpenSong();
+        Do("click StopButton");
+        Compose.Event<ScriptableEvent.GameEventWithString>("FileChordChange").Raise("Bb");
+        Assert.Contains("MIDI NoteOn ch15 note58 vel100", During("enter NotePalette/A#4", "exit NotePalette/A#4"));
+        Compose.Event<ScriptableEvent.GameEventWithString>("FileChordChange").Raise("C/E");
+        Assert.Contains("MIDI NoteOn ch15 note60 vel100", During("enter NotePalette/C5", "exit NotePalette/C5"));
+    }
+
+    [Fact]
     public void PaletteKeysPlayOnEnterAndDownAndStopOnExitAndUpButClickOnlyIgnoresEnter()
     {
         OpenSong();
@@ -138,6 +150,11 @@ public class KeyboardTests : GameTest
         Assert.Equal("C5", Game.Find("Keyboard/C5/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.Contains("MIDI NoteOn ch15 note60 vel100", During("down Keyboard/C5"));
         Assert.Contains("MIDI NoteOff ch15 note60", During("up Keyboard/C5"));
+
+        // Back to the list and into the song again: a press still plays once.
+        Do("key shift R", "frames 60", "click ReturnCanvas/YesButton", "frames 125", "click MusicItem0", "frames 125");
+        Assert.Equal("KeyboardPlayScene", Scene);
+        Assert.Single(During("down Keyboard/C5", "up Keyboard/C5"), l => l == "MIDI NoteOn ch15 note60 vel100");
     }
 
     [Fact]

@@ -123,6 +123,17 @@ public class RhythmMachineTests : GameTest
     }
 
     [Fact]
+    public void APatternListedAfterFillRowsLoadsItsOwnRow()
+    {
+        // Pop's MAIN row moved behind every FILL row: the list still shows Rock, Pop.
+        ChangeStreamingDb("RhythmPatternInfos.sqlite", "update info set id = 6 where id = 2");
+        OpenMachine();
+        Do("click PatternListButton", "frames 32");
+        Assert.Contains("再生開始: pop_main tempo=100", During("click PatternItem1", "frames 2"));
+        Assert.Equal("ポップ", Text("PatternNameText"));
+    }
+
+    [Fact]
     public void ThePatternListLoadsATappedPatternWithItsNameBpmPadsAndFillsAndCloseStopsAndHidesIt()
     {
         OpenMachine();

@@ -117,6 +117,16 @@ public class TitleTests : GameTest
     }
 
     [Fact]
+    public void ASongNotMarkedAsASampleIsListedAndOpenedUnderItsPlainTitle()
+    {
+        ChangeStreamingDb("SampleMusicInfos.sqlite", "update info set is_sample = 0 where id = 3");
+        Start();
+        Assert.Contains("TitleText: 夕ぐれのベル\nCopyrightText", Do("click KeyboardPlayButton", Fade, "show"));
+        Do("click MusicItem2", Fade);
+        Assert.Contains("TitleText: 夕ぐれのベル\nCopyrightText", Do("show"));
+    }
+
+    [Fact]
     public void TappingASongFillsDatasFromItsRowLocksTheListAndOpensTheModesPlayScene()
     {
         Start();

@@ -442,6 +442,15 @@ namespace ChordSequencer
                         titles[i] = _musicInfos.enTitles[i] + "<size=-20> (sample) </size>";
                     }
                 }
+                // Other songs show their title as it is stored.
+                else if (datas.locale == LocaleManager.LocaleManager.Locale.Jp)
+                {
+                    titles[i] = _musicInfos.jpTitles[i];
+                }
+                else if (datas.locale == LocaleManager.LocaleManager.Locale.En)
+                {
+                    titles[i] = _musicInfos.enTitles[i];
+                }
             }
 
             string[] copyrights = null;
@@ -520,7 +529,9 @@ namespace ChordSequencer
                 }
                 
                 //2) シーケンスの取得
-                string[] chorsd = midiFileManager.GetDistinctChords(_chordChannel);
+                // A slash bass is dropped, as a button is made from a root and a chord type only:
+                // "Bm/A" gives the Bm button.
+                string[] chorsd = midiFileManager.GetDistinctChords(_chordChannel).Select(c => c.Split('/')[0]).Distinct().ToArray();
 
                 //3) コード名からchordTypeName, toneName を取り出して　OnCreateChord() を呼ぶ
                 var gen = new ChordGenerator();

@@ -100,11 +100,10 @@ namespace ChordSequencer
             // 仮インスタンス（最後に削除する）
             GameObject temp = Instantiate(sequenceButtonPrefab, tempPos, Quaternion.identity);
             // The temporary copy exists only so its collider's bounds can be read, and it is
-            // deactivated at once.
-            temp.SetActive(false);
-
+            // deactivated once they are read (an inactive collider's bounds are empty).
             var col = temp.GetComponentInChildren<Collider>();
             Bounds b = col.bounds;
+            temp.SetActive(false);
 
             Vector3 centerScreen = worldCamera.WorldToScreenPoint(b.center);
             // The world Z extent is measured along screen Y, which treats world Z as the panel's

@@ -178,8 +178,9 @@ namespace ChordSequencer
             // Setting isOn to the value it already has raises no onValueChanged, so the tint is
             // applied directly.
             ApplyDeleteModeVisual(IsDeleteMode);
-            // The dialog stays hidden until Init opens it.
-            gameObject.SetActive(false);
+            // The dialog stays hidden until Init opens it; when Init's activation is what runs
+            // Awake (a dialog made inactive), it stays open.
+            if (!_suppressOnEnableRefresh) gameObject.SetActive(false);
         }
 
         private void OnDestroy()
@@ -464,7 +465,8 @@ namespace ChordSequencer
             // worldPositionStays is true. The item is placed under contentRoot before its sibling
             // index is set.
             item.transform.SetParent(contentRoot, true);
-            if (endSlot == 0)
+            // With Reverse Arrangement on, the first sibling shows at the bottom.
+            if ((endSlot == 0) == (_vlg == null || !_vlg.reverseArrangement))
             {
                 item.transform.SetSiblingIndex(0);
             }
@@ -536,7 +538,8 @@ namespace ChordSequencer
 
         private void SetPlaceholderToEnd(int endSlot)
         {
-            if (endSlot == 0)
+            // With Reverse Arrangement on, the first sibling shows at the bottom.
+            if ((endSlot == 0) == (_vlg == null || !_vlg.reverseArrangement))
             {
                 _placeholder.SetSiblingIndex(0);
             }
@@ -767,7 +770,6 @@ namespace ChordSequencer
             {
                 RestoreTargetFromSnapshot();
             }
-            AudioManager.SingletonMonoBehaviour<AudioManager.SEManager>.Instance.Play("SE/Cancel4");
             _editPanel.OnEditSequence();
         }
 

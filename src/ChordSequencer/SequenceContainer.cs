@@ -40,7 +40,8 @@ namespace ChordSequencer
             GameObject[] sequenceBtns = new GameObject[Count];
             for (int i = 0; i < Count; i++)
             {
-                sequenceBtns[i] = _sequenceList[i].gameObject;
+                // A child without SequenceContainerChild has a null entry, and gives null here.
+                sequenceBtns[i] = _sequenceList[i] != null ? _sequenceList[i].gameObject : null;
             }
 
             return sequenceBtns;

@@ -120,8 +120,8 @@ namespace ChordSequencer
 
             // prefabをsafeSpawnWorld(パネルの中心)に生成して見積もる
             GameObject tmp = GameObject.Instantiate(sequenceButtonPrefab, safeSpawnWorld, Quaternion.identity);
-            tmp.SetActive(false);
             Bounds b = tmp.GetComponentInChildren<Collider>().bounds;
+            tmp.SetActive(false);
 
             // 1ボタン分の「見た目っぽい」半サイズ（スクリーン）
             Vector3 sCenter = worldCamera.WorldToScreenPoint(b.center);
@@ -197,8 +197,9 @@ namespace ChordSequencer
                         float pushPx = nudgeScreenPx * ((attempt / 2) + 1) * dir;
 
                         Vector2 nudged = new Vector2(Mathf.Clamp(screenX + pushPx, screenLeft, screenRight), screenY);
-                        if (TryProjectScreenToPlane(nudged, spawnPlane, out pos))
+                        if (TryProjectScreenToPlane(nudged, spawnPlane, out var nudgedPos))
                         {
+                            pos = nudgedPos;
                             pos.y = fixedY;
                         }
                     }

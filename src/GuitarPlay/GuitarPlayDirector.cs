@@ -151,8 +151,8 @@ namespace GuitarPlay
         /// </summary>
         public void OnChordChanged(string chordName)
         {
-            // String pitches change before the label. chordName must be a root from _notes plus a
-            // suffix NoteLoaps knows.
+            // String pitches change before the label. chordName must be a root from _notes (or
+            // its flat spelling) plus a suffix NoteLoaps knows, and any slash bass.
             noteLoaps.SetChordNotes(chordName);
             chordText.text = chordName;
         }

@@ -113,6 +113,8 @@ namespace GuitarPlay
         {
             int[] chordNoteDiffs;
             string key;
+            // A slash bass is left out: "C/E" plays as C.
+            chordName = chordName.Split('/')[0];
             // Same root and suffix split as NotePalette.GetChordNotes.
             if (chordName.Contains("#") || chordName.Contains("b"))
             {
@@ -141,6 +143,8 @@ namespace GuitarPlay
                 }
             }
             _chordNoteNumbers = new int[chordNoteDiffs.Length];
+            // A flat root is the sharp below its letter: "Bb" is "A#".
+            if (key.EndsWith("b")) key = _notes[(_notes.FindIndex(key[..1]) + 11) % 12];
             var index = _notes.FindIndex(key);
             for (var no = 0; no < chordNoteDiffs.Length; no++)
             {

@@ -82,7 +82,11 @@ namespace KeyboardPlay
                 var value = int.Parse(Regex.Replace(_noteButtonTexts[i], "[^0-9]", "")) + deltaKey;
                 _noteButtons[i].GetComponentInChildren<TextMeshProUGUI>().text = key + value;
                 
-                var eventTrigger = _noteButtons[i].gameObject.AddComponent<EventTrigger>();
+                // A later call replaces the entries of the trigger an earlier call added, so a
+                // press plays once.
+                var eventTrigger = _noteButtons[i].GetComponent<EventTrigger>();
+                if (eventTrigger == null) eventTrigger = _noteButtons[i].gameObject.AddComponent<EventTrigger>();
+                eventTrigger.triggers.Clear();
 
                 // Copied per iteration, so each closure looks up its own button's palette entry.
                 var noteButtonText = _noteButtonTexts[i];

@@ -222,9 +222,11 @@ namespace KeyboardPlay
         {
             int[] chordNoteDiffs;
             string key;
+            // A slash bass is left out: "C/E" gives the notes of C.
+            chordName = chordName.Split('/')[0];
             // A '#' or 'b' anywhere makes the root two characters, and the rest is the suffix.
-            // "F#m7" gives root F# (6) and notes F# A C# E, where 6 + 10 = 16 wraps to 4. The root
-            // must be spelled as in _notes.
+            // "F#m7" gives root F# (6) and notes F# A C# E, where 6 + 10 = 16 wraps to 4. A flat
+            // root is respelled as its sharp below.
             if (chordName.Contains("#") || chordName.Contains("b"))
             {
                 if (chordName.Length > 2)
@@ -252,6 +254,8 @@ namespace KeyboardPlay
                 }
             }
             var chordNotes = new string[chordNoteDiffs.Length + 1];
+            // A flat root is the sharp below its letter: "Bb" is "A#".
+            if (key.EndsWith("b")) key = _notes[(_notes.FindIndex(key[..1]) + 11) % 12];
             var index = _notes.FindIndex(key);
             chordNotes[0] = key;
             for (var no = 0; no < chordNoteDiffs.Length; no++)

@@ -274,6 +274,15 @@ namespace MultiTheremin
                         titles[i] =  _musicInfos.enTitles[i] + "<size=-20> (sample) </size>";
                     }
                  }
+                // Other songs show their title as it is stored.
+                else if(datas.locale == Locale.Jp)
+                {
+                    titles[i] = _musicInfos.jpTitles[i];
+                }
+                else if(datas.locale == Locale.En)
+                {
+                    titles[i] = _musicInfos.enTitles[i];
+                }
             }
 
             // copyrightsの設定

@@ -290,6 +290,9 @@ namespace MultiTheremin
                 RetriggerNow();
                 env = 0f;
                 envVel = 0f;
+                // The retriggered note starts at the target pitch, so no glide replaces it.
+                currentPitchNoteF = targetPitchNoteF;
+                pitchDampVel = 0f;
             }
 
             env = Mathf.SmoothDamp(env, envTarget, ref envVel, tau);
@@ -738,7 +741,8 @@ namespace MultiTheremin
         private void SendPitchBendCenter()
         {
             int center14 = 8192;
-            int v = pitchBendUse14bit ? center14 : Mathf.RoundToInt(center14 / 128f);
+            // The wheel's value is 14-bit either way; without 14 bits its low 7 bits stay 0.
+            int v = pitchBendUse14bit ? center14 : (center14 >> 7) << 7;
 
             stream.MPTK_PlayEvent(new MPTKEvent()
             {
@@ -758,7 +762,7 @@ namespace MultiTheremin
             int v14 = Mathf.RoundToInt(8192f + norm * 8192f);
             v14 = Mathf.Clamp(v14, 0, 16383);
 
-            int v = pitchBendUse14bit ? v14 : Mathf.RoundToInt(v14 / 128f);
+            int v = pitchBendUse14bit ? v14 : (v14 >> 7) << 7;
 
             stream.MPTK_PlayEvent(new MPTKEvent()
             {

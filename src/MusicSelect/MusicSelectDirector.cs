@@ -75,6 +75,15 @@ namespace MusicSelect
                         _titles[i] =  _musicInfos.enTitles[i] + "<size=-20> (sample) </size>";
                     }
                 }
+                // Other songs show their title as it is stored.
+                else if(datas.locale == Locale.Jp)
+                {
+                    _titles[i] = _musicInfos.jpTitles[i];
+                }
+                else if(datas.locale == Locale.En)
+                {
+                    _titles[i] = _musicInfos.enTitles[i];
+                }
             }
 
             // 言語

@@ -175,6 +175,9 @@ namespace RhythmMachine
 
         public void OnPatternListLoaded(int playListIndex)
         {            
+            // The list holds only the MAIN rows, so its position is turned into the row it shows.
+            playListIndex = _patternInfos.types.Select((type, index) => new { type, index }).Where(x => x.type == "MAIN").ElementAt(playListIndex).index;
+
             // Stops and clears the fill state first, so a fill ending later cannot resume the
             // previous pattern.
             midiFileManager.Stop();

@@ -135,9 +135,10 @@ namespace UnityEngine
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-        /// <summary>The world box around the local box center ± half size.</summary>
+        /// <summary>The world box around the local box center ± half size; empty, as in Unity, while the collider is disabled or its object inactive.</summary>
         protected Bounds WorldBox(Vector3 center, Vector3 size)
         {
+            if (!enabled || !gameObject.activeInHierarchy) return new Bounds();
             var b = new Bounds(transform.TransformPoint(center), Vector3.zero);
             var h = size * 0.5f;
             for (int i = 0; i < 8; i++)
