@@ -162,14 +162,14 @@ namespace AudioManager
             switch (button.name)
             {
                 case "VolumeUpButton":
-                    float newVolume1;
+                    float upVolume;
                     if (isMutable)
                     {
-                        newVolume1 = currentValue;
+                        upVolume = currentValue;
                     }
                     else
                     {
-                        newVolume1 = 0f;
+                        upVolume = 0f;
                         isMutable = true;
                         try
                         {
@@ -184,33 +184,33 @@ namespace AudioManager
                     // Snaps down to a tenth, then steps up: 0.47 → 0.4 → 0.5. When muted it starts
                     // from 0, so the result is 0.1. The tolerance keeps a tenth left by float steps
                     // (0.59999996) on its tenth.
-                    newVolume1 = Mathf.Floor(newVolume1 * 10 + 0.001f) * 0.1f;
-                    newVolume1 += 0.1f;
-                    newVolume1 = Mathf.Clamp(newVolume1, 0, 1);
+                    upVolume = Mathf.Floor(upVolume * 10 + 0.001f) * 0.1f;
+                    upVolume += 0.1f;
+                    upVolume = Mathf.Clamp(upVolume, 0, 1);
 
-                    volumeSlider.value = newVolume1;
+                    volumeSlider.value = upVolume;
 
                     break;
 
                 case "VolumeDownButton":
-                    float newVolume2;
+                    float downVolume;
                     if (isMutable)
                     {
-                        newVolume2 = currentValue;
+                        downVolume = currentValue;
                     }
                     else
                     {
-                        newVolume2 = 0f;
+                        downVolume = 0f;
                     }
 
                     // Snaps up to a tenth: 0.47 → 0.5, then steps down to 0.4. The tolerance keeps
                     // a tenth left by float steps (0.20000002) on its tenth.
-                    newVolume2 = Mathf.Ceil(newVolume2 * 10 - 0.001f) * 0.1f;
+                    downVolume = Mathf.Ceil(downVolume * 10 - 0.001f) * 0.1f;
 
-                    newVolume2 -= 0.1f;
-                    newVolume2 = Mathf.Clamp(newVolume2, 0, 1);
+                    downVolume -= 0.1f;
+                    downVolume = Mathf.Clamp(downVolume, 0, 1);
 
-                    volumeSlider.value = newVolume2;
+                    volumeSlider.value = downVolume;
 
                     break;
 
