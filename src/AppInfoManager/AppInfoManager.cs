@@ -92,10 +92,10 @@ namespace AppInfoManager
             // 現在のバージョンを表示
             Debug.Log("BuildNo : " + BuildInfo.BuildTime);
             versionNoText.text = "Ver " + BuildInfo.Version;
-            buildNoText.text = "Build No. " + SetBuildNoText(BuildInfo.BuildTime);
+            buildNoText.text = "Build No. " + FormatBuildNo(BuildInfo.BuildTime);
         }
 
-        string SetBuildNoText(string buildNo)
+        string FormatBuildNo(string buildNo)
         {
             DateTime buildDateTime;
             // The build string must be exactly 14 digits in yyyyMMddHHmmss form. Any other input
@@ -196,12 +196,12 @@ namespace AppInfoManager
                     {
                         Debug.Log("This app is the old verison.");
                         // 文字列整形
-                        var curBuildNo = SetBuildNoText(BuildInfo.BuildTime);
+                        var curBuildNo = FormatBuildNo(BuildInfo.BuildTime);
                         // This line uses Application.version, while the about label uses
                         // BuildInfo.Version.
                         curVerText.text = "現在のバージョン Ver " + Application.version + " Build No. " + curBuildNo;
 
-                        string newBuildNo = SetBuildNoText(response.build);
+                        string newBuildNo = FormatBuildNo(response.build);
                         newVerText.text = "新しいバージョン Ver " + response.version + " Build No. " + newBuildNo;
 
                         // 古いバージョンの場合は、警告メッセージパネルを表示
