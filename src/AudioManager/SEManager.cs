@@ -23,8 +23,8 @@ namespace AudioManager
         [SerializeField] private AudioCacheType cacheType = AudioCacheType.Used;
 
         /// <summary>
-        /// The same fraction of a frame the tween stand-in allows, so a fade of 1 s ends on frame
-        /// 60.
+        /// Float steps of 1/60 s add up to a hair under one second after 60 frames; this much is
+        /// treated as done, so a fade of 1 s ends on frame 60.
         /// </summary>
         private const float TimeEpsilon = 0.0001f;
 
