@@ -61,18 +61,18 @@ public static class Functions {
     public static int SearchIndexInList2D(List<List<GameObject>> list2d, GameObject target)
     {
         // Starting at -1 means a target found in no inner list gives -1, not the first list's 0.
-        var num = -1;
+        var index = -1;
 
         for (var i = 0; i < list2d.Count; i++)
         {
             if (list2d[i].Contains(target))
             {
-                num = i;
+                index = i;
                 break;
             }
         }
 
-        return num;
+        return index;
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ public static class Functions {
         // max, so the rect encloses the box as seen by Camera.main, in GUI coordinates.
         var center = go.GetComponent<Renderer>().bounds.center;
         var extents = go.GetComponent<Renderer>().bounds.extents;
-        var array = new Vector2[]
+        var corners = new Vector2[]
         {
             WorldToGUIPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z - extents.z)),
             WorldToGUIPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z - extents.z)),
@@ -121,16 +121,16 @@ public static class Functions {
             WorldToGUIPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z + extents.z)),
             WorldToGUIPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z + extents.z))
         };
-        var vector = array[0];
-        var vector2 = array[0];
+        var min = corners[0];
+        var max = corners[0];
 
-        foreach (var v in array)
+        foreach (var v in corners)
         {
-            vector = Vector2.Min(vector, v);
-            vector2 = Vector2.Max(vector2, v);
+            min = Vector2.Min(min, v);
+            max = Vector2.Max(max, v);
         }
 
-        return new Rect(vector.x, vector.y, vector2.x - vector.x, vector2.y - vector.y);
+        return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
     }
 
     /// <summary>
