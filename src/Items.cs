@@ -115,25 +115,25 @@ public class Items : MonoBehaviour
         melodyButton.GetComponent<Image>().sprite = melodyButtonImages[Convert.ToInt32(isMelodyPlayable)];
     }
 
-    private void SetNaviLampEnable(bool isNavLmpEnab)
+    private void SetNaviLampEnable(bool isEnable)
     {
-        isNaviLampEnable = isNavLmpEnab;
-        naviLampButton.GetComponent<Image>().sprite = naviLampButtonImages[Convert.ToInt32(isNavLmpEnab)];
+        isNaviLampEnable = isEnable;
+        naviLampButton.GetComponent<Image>().sprite = naviLampButtonImages[Convert.ToInt32(isEnable)];
         naviLampEnable.Raise(isNaviLampEnable);
     }
 
-    private void SetSustainEnable(bool isSastainEnable)
+    private void SetSustainEnable(bool isSustainEnable)
     {
-        _isSustainEnable = isSastainEnable;
+        _isSustainEnable = isSustainEnable;
         var index = Convert.ToInt32(_isSustainEnable);
         midiStreamManager.SetSustainTime(SustainRanges[index]);
         sustainButton.GetComponent<Image>().sprite = sustainButtonImages[index];
     }
 
-    private void SetClickOnlyPlayable(bool isClkOlyPly)
+    private void SetClickOnlyPlayable(bool isPlayable)
     {
-        isClickOnlyPlayable = isClkOlyPly;
-        clickOnlyButton.GetComponent<Image>().sprite = clickOnlyButtonImages[Convert.ToInt32(isClkOlyPly)];
+        isClickOnlyPlayable = isPlayable;
+        clickOnlyButton.GetComponent<Image>().sprite = clickOnlyButtonImages[Convert.ToInt32(isPlayable)];
         clickOnlyPlayable.Raise(isClickOnlyPlayable);
     }
 
