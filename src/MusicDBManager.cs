@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SQLite;
@@ -132,21 +131,21 @@ public class MusicDBManager : MonoBehaviour
         List<bool> isSamples = new List<bool>();
         foreach (Info info in infos)
         {
-            ids.Add(Convert.ToInt32(info.Id));
-            names.Add(Convert.ToString(info.Name));
-            jpTitles.Add(Convert.ToString(info.JpTitle));
-            jpCopyrights.Add(Convert.ToString(info.JpCopyright));
-            enTitles.Add(Convert.ToString(info.EnTitle));
-            enCopyrights.Add(Convert.ToString(info.EnCopyright));
-            keys.Add(Convert.ToString(info.Key));
-            scaleNames.Add(Convert.ToString(info.ScaleName));
-            bpms.Add((float)Convert.ToDouble(info.BPM));
-            fileNames.Add(Convert.ToString(info.FileName));
-            melodyChs.Add(Convert.ToInt32(info.MelodyCh));
-            timeSignatureNumerators.Add(Convert.ToInt32(info.TimeSignatureNumerator));
-            timeSignatureDenominators.Add(Convert.ToInt32(info.TimeSignatureDenominator));
-            chordChs.Add(Convert.ToInt32(info.ChordCh));
-            isSamples.Add(Convert.ToBoolean(info.IsSample));
+            ids.Add(info.Id);
+            names.Add(info.Name);
+            jpTitles.Add(info.JpTitle);
+            jpCopyrights.Add(info.JpCopyright);
+            enTitles.Add(info.EnTitle);
+            enCopyrights.Add(info.EnCopyright);
+            keys.Add(info.Key);
+            scaleNames.Add(info.ScaleName);
+            bpms.Add(info.BPM);
+            fileNames.Add(info.FileName);
+            melodyChs.Add(info.MelodyCh);
+            timeSignatureNumerators.Add(info.TimeSignatureNumerator);
+            timeSignatureDenominators.Add(info.TimeSignatureDenominator);
+            chordChs.Add(info.ChordCh);
+            isSamples.Add(info.IsSample);
         }
         result.ids = ids.ToArray();
         result.names = names.ToArray();

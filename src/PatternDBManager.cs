@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SQLite;
@@ -133,21 +132,21 @@ public class PatternDBManager : MonoBehaviour
         List<int> pad7s = new List<int>();
         foreach (Info info in infos)
         {
-            ids.Add(Convert.ToInt32(info.Id));
-            genres.Add(Convert.ToString(info.Genre));
-            types.Add(Convert.ToString(info.Type));
-            fileNames.Add(Convert.ToString(info.FileName));
-            jpNames.Add(Convert.ToString(info.JpName));
-            enNames.Add(Convert.ToString(info.EnName));
-            initBPMs.Add((float)Convert.ToDouble(info.InitBPM));
-            pad0s.Add(Convert.ToInt32(info.Pad0));
-            pad1s.Add(Convert.ToInt32(info.Pad1));
-            pad2s.Add(Convert.ToInt32(info.Pad2));
-            pad3s.Add(Convert.ToInt32(info.Pad3));
-            pad4s.Add(Convert.ToInt32(info.Pad4));
-            pad5s.Add(Convert.ToInt32(info.Pad5));
-            pad6s.Add(Convert.ToInt32(info.Pad6));
-            pad7s.Add(Convert.ToInt32(info.Pad7));
+            ids.Add(info.Id);
+            genres.Add(info.Genre);
+            types.Add(info.Type);
+            fileNames.Add(info.FileName);
+            jpNames.Add(info.JpName);
+            enNames.Add(info.EnName);
+            initBPMs.Add(info.InitBPM);
+            pad0s.Add(info.Pad0);
+            pad1s.Add(info.Pad1);
+            pad2s.Add(info.Pad2);
+            pad3s.Add(info.Pad3);
+            pad4s.Add(info.Pad4);
+            pad5s.Add(info.Pad5);
+            pad6s.Add(info.Pad6);
+            pad7s.Add(info.Pad7);
         }
         result.ids = ids.ToArray();
         result.genres = genres.ToArray();
