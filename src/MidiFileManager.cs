@@ -677,18 +677,18 @@ public class MidiFileManager : MonoBehaviour
         if (melodyKeyList.Count == 0) return 0;
 
         int lowKey = melodyKeyList.Min();
-        int higKey = melodyKeyList.Max();
+        int highKey = melodyKeyList.Max();
 
-        // The division is floored, so temp is always a whole number, the nearest octave either
+        // The division is floored, so octaves is always a whole number, the nearest octave either
         // way. For example, a melody from 60 to 72 gives centre 66, and with baseKey 60 that is
         // (66 - 60 + 6) / 12 = 1, a shift of +12. A centre of 40 gives -14 / 12, floored to -2,
         // a shift of -24.
-        float temp = (float)Math.Floor(((int)((higKey + lowKey) * 0.5) - baseKey + 6) / 12.0);
-        int shifttemp = (int)(12 * Math.Round(Math.Abs(temp), MidpointRounding.AwayFromZero));
+        float octaves = (float)Math.Floor(((int)((highKey + lowKey) * 0.5) - baseKey + 6) / 12.0);
+        int shift = (int)(12 * Math.Round(Math.Abs(octaves), MidpointRounding.AwayFromZero));
 
-        if (temp < 0) shifttemp *= -1;
+        if (octaves < 0) shift *= -1;
 
-        return shifttemp;
+        return shift;
     }
 
     private List<MPTKEvent> GetCurrentMidiEvents()
