@@ -325,25 +325,25 @@ public class MidiFileManagerBack : MonoBehaviour
             
             if (events != null)
             {
-                var ValueList = new List<int>();
+                var noteNumbers = new List<int>();
 
                 foreach (var midiEvent in events)
                 {
                     if (midiEvent.Command == MPTKCommand.NoteOn && midiEvent.Value > 0 && midiEvent.Channel == melodyChannel)
                     {
-                        ValueList.Add(midiEvent.Value);
+                        noteNumbers.Add(midiEvent.Value);
                     }
                 }
 
-                if (ValueList.Count == 0)
+                if (noteNumbers.Count == 0)
                 {
                     return 0;
                 }
 
-                var medianNoteNo = (ValueList.Max() + ValueList.Min()) * 0.5;
+                var midpointNoteNo = (noteNumbers.Max() + noteNumbers.Min()) * 0.5;
                 // Floored, not truncated toward zero, so a midpoint below baseKey shifts down as
                 // far as one above shifts up.
-                float diffValue = (float)Math.Floor(((int)medianNoteNo - baseKey + 6) / 12.0);
+                float diffValue = (float)Math.Floor(((int)midpointNoteNo - baseKey + 6) / 12.0);
                 int diffFromCenter = (int)(12 * Math.Round(Math.Abs(diffValue), MidpointRounding.AwayFromZero));
 
                 if (diffValue < 0)
