@@ -111,17 +111,17 @@ namespace ChordSequencer
             ChangeMode(_currentMode);
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
 
             foreach(var panel in modePanels)
             {
-                panel.GetComponent<CanvasGroup>().interactable = flag;
+                panel.GetComponent<CanvasGroup>().interactable = isInteractive;
             }
 
-            modeButton.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            modeButton.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         /// <summary>
@@ -531,14 +531,14 @@ namespace ChordSequencer
                 //2) シーケンスの取得
                 // A slash bass is dropped, as a button is made from a root and a chord type only:
                 // "Bm/A" gives the Bm button.
-                string[] chorsd = midiFileManager.GetDistinctChords(_chordChannel).Select(c => c.Split('/')[0]).Distinct().ToArray();
+                string[] chords = midiFileManager.GetDistinctChords(_chordChannel).Select(c => c.Split('/')[0]).Distinct().ToArray();
 
                 //3) コード名からchordTypeName, toneName を取り出して　OnCreateChord() を呼ぶ
                 var gen = new ChordGenerator();
 
                 // One button is created for each distinct chord on the chord channel, after all
                 // existing buttons have been removed.
-                foreach(var chord in chorsd)
+                foreach(var chord in chords)
                 {
                     string chordTypeName = RemoveToneName(chord, gen.ToneNames);
                     string toneName;
@@ -596,8 +596,7 @@ namespace ChordSequencer
                     }
 
                     int chordBaseIndex = Array.IndexOf(gen.ToneNames, toneName);
-                    ChordGenerator cg = new ChordGenerator();
-                    int chordTypeIndex = Array.IndexOf(cg.ChordTypeNames.ToArray(), chordTypeName);
+                    int chordTypeIndex = Array.IndexOf(gen.ChordTypeNames.ToArray(), chordTypeName);
                     // Generated chords are always built in octave 4.
                     int octaveNo = 4;
                     
