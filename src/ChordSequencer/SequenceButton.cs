@@ -112,20 +112,20 @@ namespace ChordSequencer
             return (notes, chordName);
         }
 
-        public void SetChord(int[] nts, string crdn)
+        public void SetChord(int[] newNotes, string newChordName)
         {
-            notes = nts;
-            SetChordName(crdn);
+            notes = newNotes;
+            SetChordName(newChordName);
         }
 
-        public void SetChordName(string crdn)
+        public void SetChordName(string newChordName)
         {
             if (chordNameText != null)
             {
-                chordNameText.text = crdn;
+                chordNameText.text = newChordName;
             }
 
-            chordName = crdn;
+            chordName = newChordName;
         }
 
         public void SetScale(Vector3 scale)
@@ -325,7 +325,7 @@ namespace ChordSequencer
             var scroll = Mouse.current.scroll.ReadValue();
             // Each scroll event changes the scale by at most 1/50 = 0.02, whatever the wheel
             // delta. Five notches up take 1.0 to 1.1. Height (y) always stays 1.
-            _mouseScrollValue += (float)scroll.normalized.y / mouseScrollValueRatio;
+            _mouseScrollValue += scroll.normalized.y / mouseScrollValueRatio;
             _mouseScrollValue = Mathf.Max(0.2f, _mouseScrollValue);
 
             transform.localScale = new Vector3(_mouseScrollValue, 1f, _mouseScrollValue);
