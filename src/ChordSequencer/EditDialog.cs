@@ -123,7 +123,7 @@ namespace ChordSequencer
 
                 // includeInactive is true because the dropdown template is inactive until the list
                 // opens.
-                var itemRow = (RectTransform)addNoteDropdown.itemText.GetComponentInParent<Toggle>(true).gameObject.GetComponent<RectTransform>();
+                var itemRow = addNoteDropdown.itemText.GetComponentInParent<Toggle>(true).gameObject.GetComponent<RectTransform>();
                 var itemCheckmark = itemRow.GetComponent<Toggle>().graphic.rectTransform;
                 itemCheckmark.anchorMin = new Vector2(0f, 0.5f);
                 itemCheckmark.anchorMax = new Vector2(0f, 0.5f);
@@ -483,27 +483,25 @@ namespace ChordSequencer
             var others = _items.Where(x => x != null && x != item).ToList();
             if (others.Count > 0)
             {
-                var currentMidi = item.Midi;
-                var snapped = currentMidi;
+                var snapped = item.Midi;
                 if (endSlot == 0)
                 {
-                    // The local minMidi and maxMidi shadow the fields, so the limits here are read
-                    // through this. Dropped at the top, the note rises by octaves until it is
-                    // above every other note, stopping if the next octave would pass maxMidi.
+                    // Dropped at the top, the note rises by octaves until it is above every other
+                    // note, stopping if the next octave would pass maxMidi.
                     // Example: item 48 with others up to 64 goes 48, 60, 72 and stops, since 72 >
                     // 64.
-                    int maxMidi = others.Max(x => x.Midi);
-                    while (snapped <= maxMidi && snapped + 12 <= this.maxMidi) snapped += 12;
-                    snapped = Mathf.Clamp(snapped, minMidi, this.maxMidi);
+                    int othersMaxMidi = others.Max(x => x.Midi);
+                    while (snapped <= othersMaxMidi && snapped + 12 <= maxMidi) snapped += 12;
+                    snapped = Mathf.Clamp(snapped, minMidi, maxMidi);
                 }
                 else
                 {
                     // Dropped at the bottom, the note falls by octaves until it is below every
                     // other note, stopping if the next step would go under the minMidi field.
                     // Example: item 67 with others from 60 goes to 55.
-                    int minMidi = others.Min(x => x.Midi);
-                    while (snapped >= minMidi && snapped - 12 >= this.minMidi) snapped -= 12;
-                    snapped = Mathf.Clamp(snapped, this.minMidi, this.maxMidi);
+                    int othersMinMidi = others.Min(x => x.Midi);
+                    while (snapped >= othersMinMidi && snapped - 12 >= minMidi) snapped -= 12;
+                    snapped = Mathf.Clamp(snapped, minMidi, maxMidi);
                 }
                 item.SetMidi(snapped);
             }
@@ -545,8 +543,7 @@ namespace ChordSequencer
             }
             else
             {
-                int idx = contentRoot.childCount - 1;
-                _placeholder.SetSiblingIndex(idx);
+                _placeholder.SetSiblingIndex(contentRoot.childCount - 1);
             }
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(contentRoot);
@@ -746,7 +743,6 @@ namespace ChordSequencer
             // Saved notes are always ascending by MIDI, whatever the child order in the hierarchy.
             var notes = _items
                 .OrderBy(i => i.Midi)
-                .ToList()
                 .Select(i => i.Midi)
                 .ToArray();
 
@@ -922,7 +918,7 @@ namespace ChordSequencer
         private void OnEnable()
         {
             // This skips only the OnEnable run during Init, which refreshes the display itself.
-            if (this._suppressOnEnableRefresh)
+            if (_suppressOnEnableRefresh)
             {
                 return;
             }
