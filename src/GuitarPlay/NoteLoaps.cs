@@ -36,7 +36,7 @@ namespace GuitarPlay
         /// _defaultBaseKeyNumber. The suffix keys match NotePalette. Index i is the pitch of
         /// noteLoaps[i] and loaps[i], so neither array may be longer than six.
         /// </summary>
-        readonly System.Collections.Generic.Dictionary<string, int[]> _chordNoteDeffs = new System.Collections.Generic.Dictionary<string, int[]>
+        readonly System.Collections.Generic.Dictionary<string, int[]> _chordNoteDiffs = new System.Collections.Generic.Dictionary<string, int[]>
         { 
             {"", new int[]{-5, 0, 4,7,12,16}},
             {"m", new int[]{-5, 0, 7,12,15,19}},
@@ -78,12 +78,12 @@ namespace GuitarPlay
                 var trigger = noteLoaps[no].GetComponent<EventTrigger>();
                 // A copy per iteration is needed. The for variable is shared by all the lambdas,
                 // so capturing no directly would give every string the index noteLoaps.Length.
-                var num = no;
+                var loapNumber = no;
                 var entryPointerEnter = new EventTrigger.Entry()
                 {
                     eventID = EventTriggerType.PointerEnter
                 };
-                entryPointerEnter.callback.AddListener((eventData) => { OnPointerEntered(num); });
+                entryPointerEnter.callback.AddListener((eventData) => { OnPointerEntered(loapNumber); });
                 trigger.triggers.Add(entryPointerEnter);
                 var entryPointerExit = new EventTrigger.Entry()
                 {
@@ -91,18 +91,18 @@ namespace GuitarPlay
                 };
                 entryPointerExit.callback.AddListener((eventData) => { OnPointerExited(); });
                 trigger.triggers.Add(entryPointerExit);
-                var pointerDownExit = new EventTrigger.Entry()
+                var entryPointerDown = new EventTrigger.Entry()
                 {
                     eventID = EventTriggerType.PointerDown
                 };
-                pointerDownExit.callback.AddListener((eventData) => { OnPointerDowned(num); });
-                trigger.triggers.Add(pointerDownExit);
-                var pointerUpExit = new EventTrigger.Entry()
+                entryPointerDown.callback.AddListener((eventData) => { OnPointerDowned(loapNumber); });
+                trigger.triggers.Add(entryPointerDown);
+                var entryPointerUp = new EventTrigger.Entry()
                 {
                     eventID = EventTriggerType.PointerUp
                 };
-                pointerUpExit.callback.AddListener((eventData) => { OnPointerUped(); });
-                trigger.triggers.Add(pointerUpExit);
+                entryPointerUp.callback.AddListener((eventData) => { OnPointerUped(); });
+                trigger.triggers.Add(entryPointerUp);
             }
         }
 
@@ -120,12 +120,12 @@ namespace GuitarPlay
             {
                 if (chordName.Length > 2)
                 {
-                    chordNoteDiffs = _chordNoteDeffs[chordName[2..]];
+                    chordNoteDiffs = _chordNoteDiffs[chordName[2..]];
                     key = chordName[..2];
                 }
                 else
                 {
-                    chordNoteDiffs = _chordNoteDeffs[""];
+                    chordNoteDiffs = _chordNoteDiffs[""];
                     key = chordName;
                 }
             }
@@ -133,12 +133,12 @@ namespace GuitarPlay
             {
                 if (chordName.Length > 1)
                 {
-                    chordNoteDiffs = _chordNoteDeffs[chordName[1..]];
+                    chordNoteDiffs = _chordNoteDiffs[chordName[1..]];
                     key = chordName[..1];
                 }
                 else
                 {
-                    chordNoteDiffs = _chordNoteDeffs[""];
+                    chordNoteDiffs = _chordNoteDiffs[""];
                     key = chordName;
                 }
             }
@@ -150,8 +150,7 @@ namespace GuitarPlay
             {
                 // No wrap here, because results are absolute note numbers from 48 + 0 - 8 = 40 up
                 // to 48 + 11 + 19 = 78. "G" gives 50 55 59 62 67 71.
-                var chordIndex = index + chordNoteDiffs[no] + _defaultBaseKeyNumber;
-                _chordNoteNumbers[no] = chordIndex;
+                _chordNoteNumbers[no] = index + chordNoteDiffs[no] + _defaultBaseKeyNumber;
             }
         }
 
