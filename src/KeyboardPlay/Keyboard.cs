@@ -60,7 +60,7 @@ namespace KeyboardPlay
             // キーボードのボタンを取得する
             _noteButtons = new Button[_notePalettes.Count];
             _noteButtonTexts = new string[_notePalettes.Count];
-            var buttons = transform.EnumChildrenRecursive().Where(aks => aks.GetComponent<Button>()).ToArray();
+            var buttons = transform.EnumChildrenRecursive().Where(child => child.GetComponent<Button>()).ToArray();
             for (int i = 0; i < buttons.Length; i++)
             {
                 var button = buttons[i].GetComponent<Button>();
@@ -90,21 +90,21 @@ namespace KeyboardPlay
 
                 // Copied per iteration, so each closure looks up its own button's palette entry.
                 var noteButtonText = _noteButtonTexts[i];
-                var eventTriggerEntry =
+                var pointerDownEntry =
                     new EventTrigger.Entry { eventID = EventTriggerType.PointerDown };
-                eventTriggerEntry.callback.AddListener((data) =>
+                pointerDownEntry.callback.AddListener((data) =>
                 {
                     OnPointerDowned(noteButtonText);
                 });
-                eventTrigger.triggers.Add(eventTriggerEntry);
+                eventTrigger.triggers.Add(pointerDownEntry);
                 
-                var eventTriggerEntry2 =
+                var pointerUpEntry =
                     new EventTrigger.Entry { eventID = EventTriggerType.PointerUp };
-                eventTriggerEntry2.callback.AddListener((data) =>
+                pointerUpEntry.callback.AddListener((data) =>
                 {
                     OnPointerUped();
                 });
-                eventTrigger.triggers.Add(eventTriggerEntry2);
+                eventTrigger.triggers.Add(pointerUpEntry);
             }
         }
 
