@@ -95,7 +95,7 @@ namespace KeyboardPlay
         /// Lowest and highest octave numbers that have keys. MakeNotePalette includes both ends,
         /// and the melody range is 12 times these, 48 to 72.
         /// </summary>
-        readonly int[] _playableLengths = new int[] { 4, 6 };
+        readonly int[] _playableOctaves = new int[] { 4, 6 };
         readonly Dictionary<string, GameObject[]> _noteObjects = new Dictionary<string, GameObject[]>();
         readonly Dictionary<int, GameObject> _melodyObjects = new Dictionary<int, GameObject>();
         Datas.MusicInfo _musicInfo;
@@ -110,7 +110,7 @@ namespace KeyboardPlay
         {
             // With octaves 4 and 6 the median is 5, so the result is 12 * 5 = 60, the value of C5
             // in _notePalettes.
-            int median = (int)Functions.FindMedian(_playableLengths.ToList());
+            int median = (int)Functions.FindMedian(_playableOctaves.ToList());
             return 12 * median;
         }
 
@@ -133,15 +133,15 @@ namespace KeyboardPlay
         {
             // Groups key objects by pitch class across octaves 4 to 6 by name match. "C" collects
             // C4, C5 and C6. "C#4" does not contain "C4", so sharps stay in their own group.
-            var objs = Functions.GetChildren(transform).Select(ans => ans.gameObject).ToArray();
+            var objs = Functions.GetChildren(transform).Select(child => child.gameObject).ToArray();
             foreach (var note in _notes)
             {
                 var objList = new List<GameObject>();
-                for (var length = _playableLengths[0]; length <= _playableLengths[1]; length++)
+                for (var octave = _playableOctaves[0]; octave <= _playableOctaves[1]; octave++)
                 {
                     foreach (var obj in objs)
                     {
-                        if (obj.name.Contains(string.Format("{0}{1}", note, length)))
+                        if (obj.name.Contains(string.Format("{0}{1}", note, octave)))
                         {
                             var noteObj = SetEventTrigger(obj);
                             objList.Add(noteObj);
@@ -177,18 +177,18 @@ namespace KeyboardPlay
             };
             entryPointerExit.callback.AddListener((eventData) => { OnPointerExited(); });
             trigger.triggers.Add(entryPointerExit);
-            var pointerDownExit = new EventTrigger.Entry()
+            var entryPointerDown = new EventTrigger.Entry()
             {
                 eventID = EventTriggerType.PointerDown
             };
-            pointerDownExit.callback.AddListener((eventData) => { OnPointerDowned(noteObject.name); });
-            trigger.triggers.Add(pointerDownExit);
-            var pointerUpExit = new EventTrigger.Entry()
+            entryPointerDown.callback.AddListener((eventData) => { OnPointerDowned(noteObject.name); });
+            trigger.triggers.Add(entryPointerDown);
+            var entryPointerUp = new EventTrigger.Entry()
             {
                 eventID = EventTriggerType.PointerUp
             };
-            pointerUpExit.callback.AddListener((eventData) => { OnPointerUped(); });
-            trigger.triggers.Add(pointerUpExit);
+            entryPointerUp.callback.AddListener((eventData) => { OnPointerUped(); });
+            trigger.triggers.Add(entryPointerUp);
             return noteObject;
         }
 
@@ -205,12 +205,12 @@ namespace KeyboardPlay
             {
                 // Offsets are at most 11, so one subtraction of 12 is enough to wrap. With key A
                 // (9) the Major scale is A B C# D E F# G#, where 9 + 4 = 13 wraps to 1, C#.
-                var chordIndex = index + scaleNoteIndexes[no];
-                if (chordIndex > _notes.Length - 1)
+                var scaleIndex = index + scaleNoteIndexes[no];
+                if (scaleIndex > _notes.Length - 1)
                 {
-                    chordIndex -= _notes.Length;
+                    scaleIndex -= _notes.Length;
                 }
-                scaleNotes[no + 1] = _notes[chordIndex];
+                scaleNotes[no + 1] = _notes[scaleIndex];
             }
             return scaleNotes;
         }
@@ -357,7 +357,7 @@ namespace KeyboardPlay
             // The bounds 48 and 72 are the lowest and highest values in _notePalettes, so the
             // lookup below finds a key object. Unlike the scale and chord tints, this replaces the
             // colour.
-            if (noteValue.IsBetween(_playableLengths[0] * 12, _playableLengths[1] * 12))
+            if (noteValue.IsBetween(_playableOctaves[0] * 12, _playableOctaves[1] * 12))
             {
                 var obj = _melodyObjects[noteValue];
                 obj.GetComponent<EventTrigger>().enabled = true;
@@ -372,7 +372,7 @@ namespace KeyboardPlay
         /// </summary>
         public void SetMelodyNoteOn(int noteValue)
         {
-            if (noteValue.IsBetween(_playableLengths[0] * 12, _playableLengths[1] * 12))
+            if (noteValue.IsBetween(_playableOctaves[0] * 12, _playableOctaves[1] * 12))
             {
                 var obj = _melodyObjects[noteValue];
                 obj.GetComponent<EventTrigger>().enabled = true;
@@ -390,7 +390,7 @@ namespace KeyboardPlay
         /// </summary>
         public void SetMelodyNoteOff(int noteValue)
         {
-            if (noteValue.IsBetween(_playableLengths[0] * 12, _playableLengths[1] * 12))
+            if (noteValue.IsBetween(_playableOctaves[0] * 12, _playableOctaves[1] * 12))
             {
                 var obj = _melodyObjects[noteValue];
                 obj.GetComponent<Image>().color = _melodyObjectOrgColor;
