@@ -116,11 +116,11 @@ namespace GuitarPlay
         /// <summary>
         /// 全パネルのインタラクティブを切替え
         /// </summary>
-        void SetPanelsInteractive(bool flag)
+        void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            controller.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            controller.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         /// <summary>

@@ -89,13 +89,13 @@ namespace KeyboardPlay
             midiFileManager.Play();
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            keyboard.GetComponent<CanvasGroup>().interactable = flag;
-            notePalette.SetAllNotesInteractive(flag);
-            controller.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            keyboard.GetComponent<CanvasGroup>().interactable = isInteractive;
+            notePalette.SetAllNotesInteractive(isInteractive);
+            controller.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         private void Update()

@@ -147,15 +147,15 @@ namespace MultiTheremin
             ChangeMode(_currentMode);
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
             foreach(GameObject go in modePanels)
             {
-                go.GetComponent<CanvasGroup>().interactable = flag;
+                go.GetComponent<CanvasGroup>().interactable = isInteractive;
             }
-            modeButton.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            modeButton.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         /// <summary>

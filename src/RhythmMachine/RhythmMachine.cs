@@ -74,10 +74,10 @@ namespace RhythmMachine
             }
         }
 
-        public void SetClickOnlyPlayable(bool flag)
+        public void SetClickOnlyPlayable(bool isClickOnly)
         {
-            isClickOnlyPlayable = flag;
-            if (flag)
+            isClickOnlyPlayable = isClickOnly;
+            if (isClickOnly)
             {
                 // Clears the hover memory, so the first hover after hover play is turned back on
                 // always plays.

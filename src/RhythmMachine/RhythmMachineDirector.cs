@@ -165,11 +165,11 @@ namespace RhythmMachine
             rhythmMachine.SetClickOnlyPlayable(isClickOnlyPlayable);
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
-            controller.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
+            controller.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
 
