@@ -8,6 +8,7 @@ using UniGLTF;
 using UnityEngine.SceneManagement;
 using TMPro;
 using GuitarPlay;
+using NoteDatas;
 
 namespace ChordSequencer
 {
@@ -237,7 +238,7 @@ namespace ChordSequencer
 
         public void OnPlayStatusChanged(int statusNo)
         {
-            if(statusNo == 2)
+            if(statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

@@ -5,6 +5,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using NoteDatas;
 
 namespace GuitarPlay
 {
@@ -140,7 +141,7 @@ namespace GuitarPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only stop (2) clears the chord label. Reset and play leave it as it is.
-            if (statusNo == 2)
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

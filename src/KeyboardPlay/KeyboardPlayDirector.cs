@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine.SceneManagement;
 using HelpSystem;
 using Cursor3D;
+using NoteDatas;
 
 namespace KeyboardPlay
 {
@@ -109,7 +110,7 @@ namespace KeyboardPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only status 2 clears the chord display; other statuses leave the text unchanged.
-            if (statusNo == 2) 
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

@@ -9,6 +9,7 @@ using FM;
 using LocaleManager;
 using static LocaleManager.LocaleManager;
 using AudioManager;
+using NoteDatas;
 
 namespace MultiTheremin
 {
@@ -188,7 +189,7 @@ namespace MultiTheremin
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only status 2 clears the chord text. Other status numbers leave it as it is.
-            if(statusNo == 2)
+            if(statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

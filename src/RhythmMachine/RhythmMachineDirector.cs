@@ -10,6 +10,7 @@ using Cursor3D;
 using HelpSystem;
 using FM;
 using AudioManager;
+using NoteDatas;
 
 namespace RhythmMachine
 {
@@ -311,13 +312,13 @@ namespace RhythmMachine
         {
             // Status 2 resets to a stopped main pattern. Status 0 outside a fill marks the main
             // pattern as playing, and any other status clears that mark.
-            if (status == 2)
+            if (status == (int)PlayStatus.Stop)
             {
                 ResetToStoppedMainPattern();
             }
             else
             {
-                _isMainPatternPlaying = status == 0 && !_isFillPlaying;
+                _isMainPatternPlaying = status == (int)PlayStatus.Play && !_isFillPlaying;
             }
         }
 

@@ -6,6 +6,7 @@ using System;
 using Cursor3D;
 using HelpSystem;
 using AudioManager;
+using NoteDatas;
 
 namespace RhythmPlay
 {
@@ -131,7 +132,7 @@ namespace RhythmPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Status 2 clears the chord text. Other statuses leave the last chord showing.
-            if (statusNo == 2)
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }
