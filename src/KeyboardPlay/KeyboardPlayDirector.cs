@@ -160,8 +160,8 @@ namespace KeyboardPlay
             var dateTime = DateTime.Now;
             // Second resolution: two screenshots in the same second get the same name.
             var dateTimeString = dateTime.ToString("yyyyMMddHHmmss");
-            var sceneName = SceneManager.GetActiveScene().name + "_" + dateTimeString;
-            _shortcutManager.TakeScreenshot(datas.dataDir, sceneName);
+            var fileName = SceneManager.GetActiveScene().name + "_" + dateTimeString;
+            _shortcutManager.TakeScreenshot(datas.dataDir, fileName);
         }
     }
 }
