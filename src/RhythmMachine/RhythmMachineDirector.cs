@@ -74,10 +74,10 @@ namespace RhythmMachine
             _cursor3D_Drawer = FindAnyObjectByType<Cursor3D_Drawer>();
             if (_cursor3D_Drawer)
             {
-                // Input is locked until OnSoundFontLoaded.
                 _cursor3D_Drawer.SetCursor3D_Object("hand_v1_FINAL", new Vector2(0f, 0f), 1.7f);
             }
 
+            // Input is locked until OnSoundFontLoaded.
             playButton.interactable = false;
             SetPanelsInteractive(false);            
 
