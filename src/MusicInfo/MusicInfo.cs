@@ -34,7 +34,7 @@ namespace MusicInfo
             DOVirtual.DelayedCall(viewTime, () =>
             {
                 mainPanel.SetVisible(!mainPanel.isShowing);
-            }).SetLink(mainPanel.gameObject); ;
+            }).SetLink(mainPanel.gameObject);
 
             #endregion
         }
