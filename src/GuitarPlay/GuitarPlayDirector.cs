@@ -5,6 +5,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using NoteDatas;
 
 namespace GuitarPlay
 {
@@ -116,11 +117,11 @@ namespace GuitarPlay
         /// <summary>
         /// 全パネルのインタラクティブを切替え
         /// </summary>
-        void SetPanelsInteractive(bool flag)
+        void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            controller.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            controller.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         /// <summary>
@@ -140,7 +141,7 @@ namespace GuitarPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only stop (2) clears the chord label. Reset and play leave it as it is.
-            if (statusNo == 2)
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

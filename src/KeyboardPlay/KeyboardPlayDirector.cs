@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine.SceneManagement;
 using HelpSystem;
 using Cursor3D;
+using NoteDatas;
 
 namespace KeyboardPlay
 {
@@ -89,13 +90,13 @@ namespace KeyboardPlay
             midiFileManager.Play();
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            keyboard.GetComponent<CanvasGroup>().interactable = flag;
-            notePalette.SetAllNotesInteractive(flag);
-            controller.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            keyboard.GetComponent<CanvasGroup>().interactable = isInteractive;
+            notePalette.SetAllNotesInteractive(isInteractive);
+            controller.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         private void Update()
@@ -109,7 +110,7 @@ namespace KeyboardPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only status 2 clears the chord display; other statuses leave the text unchanged.
-            if (statusNo == 2) 
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }
@@ -159,8 +160,8 @@ namespace KeyboardPlay
             var dateTime = DateTime.Now;
             // Second resolution: two screenshots in the same second get the same name.
             var dateTimeString = dateTime.ToString("yyyyMMddHHmmss");
-            var sceneName = SceneManager.GetActiveScene().name + "_" + dateTimeString;
-            _shortcutManager.TakeScreenshot(datas.dataDir, sceneName);
+            var fileName = SceneManager.GetActiveScene().name + "_" + dateTimeString;
+            _shortcutManager.TakeScreenshot(datas.dataDir, fileName);
         }
     }
 }

@@ -9,6 +9,7 @@ using FM;
 using LocaleManager;
 using static LocaleManager.LocaleManager;
 using AudioManager;
+using NoteDatas;
 
 namespace MultiTheremin
 {
@@ -147,15 +148,15 @@ namespace MultiTheremin
             ChangeMode(_currentMode);
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
             foreach(GameObject go in modePanels)
             {
-                go.GetComponent<CanvasGroup>().interactable = flag;
+                go.GetComponent<CanvasGroup>().interactable = isInteractive;
             }
-            modeButton.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            modeButton.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
         /// <summary>
@@ -188,7 +189,7 @@ namespace MultiTheremin
         public void OnPlayStatusChanged(int statusNo)
         {
             // Only status 2 clears the chord text. Other status numbers leave it as it is.
-            if(statusNo == 2)
+            if(statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }

@@ -10,6 +10,7 @@ using Cursor3D;
 using HelpSystem;
 using FM;
 using AudioManager;
+using NoteDatas;
 
 namespace RhythmMachine
 {
@@ -73,10 +74,10 @@ namespace RhythmMachine
             _cursor3D_Drawer = FindAnyObjectByType<Cursor3D_Drawer>();
             if (_cursor3D_Drawer)
             {
-                // Input is locked until OnSoundFontLoaded.
                 _cursor3D_Drawer.SetCursor3D_Object("hand_v1_FINAL", new Vector2(0f, 0f), 1.7f);
             }
 
+            // Input is locked until OnSoundFontLoaded.
             playButton.interactable = false;
             SetPanelsInteractive(false);            
 
@@ -165,11 +166,11 @@ namespace RhythmMachine
             rhythmMachine.SetClickOnlyPlayable(isClickOnlyPlayable);
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
-            controller.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
+            controller.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
 
 
@@ -311,13 +312,13 @@ namespace RhythmMachine
         {
             // Status 2 resets to a stopped main pattern. Status 0 outside a fill marks the main
             // pattern as playing, and any other status clears that mark.
-            if (status == 2)
+            if (status == (int)PlayStatus.Stop)
             {
                 ResetToStoppedMainPattern();
             }
             else
             {
-                _isMainPatternPlaying = status == 0 && !_isFillPlaying;
+                _isMainPatternPlaying = status == (int)PlayStatus.Play && !_isFillPlaying;
             }
         }
 

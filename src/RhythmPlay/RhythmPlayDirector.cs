@@ -6,6 +6,7 @@ using System;
 using Cursor3D;
 using HelpSystem;
 using AudioManager;
+using NoteDatas;
 
 namespace RhythmPlay
 {
@@ -109,11 +110,11 @@ namespace RhythmPlay
             midiFileManager.Play();
         }
 
-        private void SetPanelsInteractive(bool flag)
+        private void SetPanelsInteractive(bool isInteractive)
         {
-            items.GetComponent<CanvasGroup>().interactable = flag;
-            controller.interactable = flag;
-            transpose.GetComponent<CanvasGroup>().interactable = flag;
+            items.GetComponent<CanvasGroup>().interactable = isInteractive;
+            controller.interactable = isInteractive;
+            transpose.GetComponent<CanvasGroup>().interactable = isInteractive;
         }
       
         void Update()
@@ -131,7 +132,7 @@ namespace RhythmPlay
         public void OnPlayStatusChanged(int statusNo)
         {
             // Status 2 clears the chord text. Other statuses leave the last chord showing.
-            if (statusNo == 2)
+            if (statusNo == (int)PlayStatus.Stop)
             {
                 chordText.text = "";
             }
