@@ -136,7 +136,7 @@ namespace GuitarPlay
         }
 
         /// <summary>
-        /// 再生ステータス変更（0:リセット,1:再生,2:停止)
+        /// 再生ステータス変更（0:再生,1:一時停止,2:停止)
         /// </summary>
         public void OnPlayStatusChanged(int statusNo)
         {
