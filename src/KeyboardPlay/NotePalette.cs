@@ -225,8 +225,7 @@ namespace KeyboardPlay
             // A slash bass is left out: "C/E" gives the notes of C.
             chordName = chordName.Split('/')[0];
             // A '#' or 'b' anywhere makes the root two characters, and the rest is the suffix.
-            // "F#m7" gives root F# (6) and notes F# A C# E, where 6 + 10 = 16 wraps to 4. A flat
-            // root is respelled as its sharp below.
+            // "F#m7" gives root F# (6) and notes F# A C# E, where 6 + 10 = 16 wraps to 4.
             if (chordName.Contains("#") || chordName.Contains("b"))
             {
                 if (chordName.Length > 2)
